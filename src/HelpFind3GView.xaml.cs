@@ -1,0 +1,44 @@
+using System.Windows;
+using System.Windows.Controls;
+using Lleap.Ui.Base.Bases.UserControls;
+using System.Runtime.CompilerServices;
+using Lleap.Common.Abstractions;
+using System.Windows.Input;
+
+namespace ObbeNor
+{
+    /// <summary>
+    /// Interaction logic for HelpFind3GView.xaml
+    /// </summary>
+    public partial class HelpFind3GView : LleapBaseSpecialIotUserControl
+    {
+        public HelpFind3GView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hooks the parent window's KeyDown on each Loaded, so reloading the control adds another
+        /// handler.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            Window.GetWindow(this).KeyDown += UserControl_PreviewKeyDown;
+        }
+
+        /// <summary>
+        /// Toggles admin mode on any key press while F12's toggle state is set, not only on F12
+        /// itself. Each press flips the mode again.
+        /// </summary>
+        private void UserControl_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if ((Keyboard.GetKeyStates(Key.F12) & KeyStates.Toggled) > 0)
+            {
+                if (this.DataContext != null && this.DataContext is HelpFind3GViewModel)
+                {
+                    (this.DataContext as HelpFind3GViewModel).IsAdminMode = !(this.DataContext as HelpFind3GViewModel).IsAdminMode;
+                }
+            }
+        }
+    }
+}
