@@ -9,7 +9,7 @@ internal static class BUWifiStatus
 		{
 		switch (e)
 		{
-			case BUWiFiStatusEnum.NM_GENERAL_STATUS_UNKNOWN:
+			case BUWiFiStatusEnum.NM_DEVICE_STATE_UNKNOWN:
 				return Localization.Translate("The device is in an unknown state.");
 			case BUWiFiStatusEnum.NM_DEVICE_STATE_UNMANAGED:
 				return Localization.Translate("The device is recognized but not managed by NetworkManager.");

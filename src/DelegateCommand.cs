@@ -14,7 +14,7 @@ namespace ObbeNor
         private Action<object> executeAction;
         private bool canExecuteCache;
 
-        public DelegateCommand(Action<object> executeAction, Func<object, bool> canExecute)
+        public DelegateCommand(Action<object> executeAction, Func<object, bool> canExecute = null)
         {
             this.executeAction = executeAction;
             this.canExecute = canExecute;

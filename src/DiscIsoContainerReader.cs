@@ -83,13 +83,13 @@ namespace ObbeNor
                     {
                         // If the exact path fails, the file is looked for by name in its folder,
                         // ignoring case and any ";n" version suffix.
-                        string dirVfs = Path.GetDirectoryName(vfsPath);
+                        string dirVfs = VfsDirectoryName(vfsPath);
                         if (string.IsNullOrEmpty(dirVfs)) dirVfs = VfsRoot;
 
                         string onlyName = Path.GetFileName(ToExternal(vfsPath));
 
                         var realItem = vfs.GetFiles(dirVfs)
-                                          .Select(fn => Path.GetFileName(fn))
+                                          .Select(fn => VfsFileName(fn))
                                           .FirstOrDefault(fn =>
                                           {
                                               var full = CombineVfs(dirVfs, fn);
@@ -142,7 +142,7 @@ namespace ObbeNor
             return vfs.GetDirectories(dirVfs).SelectMany(d => EnumerateLinq(vfs, d))
             .Concat(vfs.GetFiles(dirVfs).Select(f =>
             {
-                var name = Path.GetFileName(f);
+                var name = VfsFileName(f);
                 return ToExternal(CombineVfs(dirVfs, name));
             }));
         }
@@ -151,7 +151,7 @@ namespace ObbeNor
         {
             // own files
             if (vfs.GetFiles(dirVfs)
-                   .Select(f => ToExternal(CombineVfs(dirVfs, Path.GetFileName(f))))
+                   .Select(f => ToExternal(CombineVfs(dirVfs, VfsFileName(f))))
                    .Any(predicate))
                 return true;
 
@@ -160,6 +160,17 @@ namespace ObbeNor
         }
 
         // -------- path helpers --------
+
+        // DiscUtils separates with '\' on every platform, so its paths are split on that and not on the OS's separator.
+        private static string VfsFileName(string vfsPath)
+        {
+            return vfsPath.Substring(vfsPath.LastIndexOf(VfsSep) + 1);
+        }
+
+        private static string VfsDirectoryName(string vfsPath)
+        {
+            return vfsPath.Substring(0, Math.Max(0, vfsPath.LastIndexOf(VfsSep)));
+        }
 
         private static string CombineVfs(string left, string right)
         {
@@ -187,7 +198,7 @@ namespace ObbeNor
         {
             if (string.IsNullOrEmpty(vfsPath)) return ExtRoot;
 
-            string ext = vfsPath.Replace(Path.DirectorySeparatorChar, ExtSep).Replace(Path.AltDirectorySeparatorChar, ExtSep);
+            string ext = vfsPath.Replace(VfsSep, ExtSep).Replace(Path.AltDirectorySeparatorChar, ExtSep);
             // ensure it starts with '/'
             if (!ext.StartsWith(ExtRoot)) ext = ExtSep + ext;
             // For example "\APPS\FILE.TXT;1" becomes "/APPS/FILE.TXT".

@@ -6,6 +6,7 @@ using Lleap.Common.Logger;
 using Lleap.Common.Logger.Enums;
 using Lleap.Common.Logger.Models;
 using Serilog.Debugging;
+using Configuration = Lleap.Common.Logger.Models.Configuration;
 
 namespace ObbeNor
 {

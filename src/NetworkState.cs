@@ -8,7 +8,7 @@ namespace ObbeNor
 		/// </summary>
 		public static string GetDescription(NetworkStateEnum e)
 		{
-			if (e == NetworkStateEnum.NETWORK_STATE_UNKNOWN) return Localization.Translate("Interface is not UP or service is crashed.");
+			if (e == NetworkStateEnum.NETWORK_STATE_UNAVAILABLE) return Localization.Translate("Interface is not UP or service is crashed.");
 			if (e == NetworkStateEnum.NETWORK_STATE_DEACTIVATING) return Localization.Translate("Interface is going down.");
 			if (e == NetworkStateEnum.NETWORK_STATE_ACTIVATING) return Localization.Translate("Interface is going up.");
 			if (e == NetworkStateEnum.NETWORK_STATE_FAILED) return Localization.Translate("Interface failed for unknown reason.");
