@@ -227,7 +227,7 @@ namespace ObbeNor
 						}
 						else
 						{
-							this.ParameterVersion = this.Version.Major < 6 ? SimPadVersionType.VERSION_NUMERIC_FREQUENCY : SimPadVersionType.VERSION_NUMERIC_CHANNEL;
+							this.ParameterVersion = this.Version.Major < 6 ? SimPadVersionType.VERSION_LEGACY : SimPadVersionType.VERSION_NEW_WIFI;
 						}
 					}
 				}

@@ -1,7 +1,7 @@
 namespace ObbeNor
 {
     /// <summary>
-    /// Order sets the numbers from 0 to 9, so new platforms must be added at the end.
+    /// Order sets the numbers from 0 to 11, so new platforms must be added at the end.
     /// </summary>
     public enum SimPadPlatformType
     {
@@ -15,5 +15,7 @@ namespace ObbeNor
         PT_SIMPAD_PLUS2,
         PT_LINKBOX_PLUS2,
         PT_CAN_CPU_MODULE2,
+        PT_IMX8_MODULE,
+        PT_IMX8_MODULE_WITH_SSH,
     }
 }
