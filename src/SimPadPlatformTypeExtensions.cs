@@ -15,6 +15,8 @@ namespace ObbeNor
                 case SimPadPlatformType.PT_SIMPAD_PLUS2:
                 case SimPadPlatformType.PT_LINKBOX_PLUS2:
                 case SimPadPlatformType.PT_CAN_CPU_MODULE2:
+                case SimPadPlatformType.PT_IMX8_MODULE:
+                case SimPadPlatformType.PT_IMX8_MODULE_WITH_SSH:
                     return true;
                 default:
                     return false;

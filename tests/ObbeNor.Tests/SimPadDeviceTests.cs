@@ -84,6 +84,7 @@ namespace ObbeNor.Tests
 			var device = new SimPadDevice(item, ManikinFamilyType.LinkBox, hasSSH);
 
 			Assert.Equal(platform, device.Platform);
+			Assert.True(device.IsPlusPlatform);
 			Assert.False(device.IsClassicDevice);
 			Assert.Equal("imx8mp-0007", device.Name);
 			Assert.Equal("", device.Serial);
