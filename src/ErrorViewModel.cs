@@ -1,4 +1,4 @@
-using Laerdal.Events.Models;
+using Zalrevel.Events.Models;
 using System;
 using System.Threading;
 

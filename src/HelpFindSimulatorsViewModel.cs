@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using FeatureServices;
+using ObbeNor.FeatureServices;
 using ObbeNor.Properties;
 
 namespace ObbeNor

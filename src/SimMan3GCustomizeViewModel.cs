@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 
 using MDNSServices;
-using Laerdal.Events.Models;
+using Zalrevel.Events.Models;
 
 namespace ObbeNor
 {

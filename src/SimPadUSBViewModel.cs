@@ -73,7 +73,7 @@ namespace ObbeNor
         /// </summary>
         public override void Start(CancellationToken token)
         {
-            SetMessage(WizardStepWithMessage.MessageEnum.Message, Localization.Translate("SimPad drive located at {0}. SimPad upgrade over USB has been disabled.", drive));
+            SetMessage(MessageEnum.Message, Localization.Translate("SimPad drive located at {0}. SimPad upgrade over USB has been disabled.", drive));
             IsReadyForNext = true;
         }
 

@@ -8,7 +8,7 @@ namespace ObbeNor.Tests
 {
 	public class SpuFileHelperTests
 	{
-		private static string BuildImage(string fileName, string innerPath, string content)
+		internal static string BuildImage(string fileName, string innerPath, string content)
 		{
 			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), fileName);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));

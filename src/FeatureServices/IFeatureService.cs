@@ -1,0 +1,7 @@
+namespace ObbeNor.FeatureServices
+{
+    public interface IFeatureService
+    {
+        bool IsEnabled(AppFeature feature);
+    }
+}
