@@ -3,6 +3,11 @@ using System.Configuration;
 using System.Configuration.Internal;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// The tests share the process-wide app settings, the log and the stand-ins, and Mono may let a second
+// thread run test code while the first is still in the module initializer below: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace System.Runtime.CompilerServices
 {
