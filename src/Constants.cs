@@ -190,5 +190,7 @@ namespace ObbeNor
         public const string DOWNLOADED_SPU_PREFIX_PLUS = "simpad-system";
         //D-1561 SPU images changed in token plus 2
         public const string DOWNLOADED_SPU_PREFIX_PLUS2 = "simpad2-system";
+        //the control unit reports this update version when no ShockLink update is available
+        public const string FirmwareUpdateSkipVersion = "ffffffff";
     }
 }

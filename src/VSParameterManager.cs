@@ -186,7 +186,7 @@ class VSParameterManager
 
 	#region VmSignals
 
-	public void Register(VSParameterEnum[] parameters)
+	public void Register(params VSParameterEnum[] parameters)
 	{
 		string variableWatches = "";
 		foreach(var paremeter in parameters)
