@@ -3,7 +3,7 @@ using System.Reflection;
 
 namespace ObbeNor
 {
-    public static class Constants
+    public static partial class Constants
     {
         /// <summary>
         /// Gets the update file extension for the platform.

@@ -59,22 +59,22 @@ namespace ObbeNor
         static ScpClient CreateScpClient(SimPadPlatformType platform, string host)
         {
 
-            var scp = new ScpClient(host, Constants.SimPadUserName(platform), Constants.SimPadPrivateKey(platform));
-            Constants.SetSimPadConnectionInfo(platform, scp.ConnectionInfo);
+            var scp = new ScpClient(host, Constants.SimPadUserName(platform), Constants.GetRsaKey(platform));
+            Constants.SetupConnection(platform, scp.ConnectionInfo);
             return scp;
         }
 
         static SshClient CreateSshClient(SimPadPlatformType platform, string host)
         {
-            var ssh = new SshClient(host, Constants.SimPadUserName(platform), Constants.SimPadPrivateKey(platform));
-            Constants.SetSimPadConnectionInfo(platform, ssh.ConnectionInfo);
+            var ssh = new SshClient(host, Constants.SimPadUserName(platform), Constants.GetRsaKey(platform));
+            Constants.SetupConnection(platform, ssh.ConnectionInfo);
             return ssh;
         }
 
         static SftpClient CreateSftpClient(SimPadPlatformType platform, string host)
         {
-            var sftp = new SftpClient(host, Constants.SimPadUserName(platform), Constants.SimPadPrivateKey(platform));
-            Constants.SetSimPadConnectionInfo(platform, sftp.ConnectionInfo);
+            var sftp = new SftpClient(host, Constants.SimPadUserName(platform), Constants.GetRsaKey(platform));
+            Constants.SetupConnection(platform, sftp.ConnectionInfo);
             return sftp;
         }
 
