@@ -12,6 +12,7 @@ namespace Lleap.Ui.Base.Bases.Windows
 		public LleapBaseWindow(LleapEventHubHandlerService eventHubHandler)
 		{
 			_eventHubHandler = eventHubHandler;
+			Resources.MergedDictionaries.Add(BaseResources.Create());
 		}
 
 		public async void LocalClickEventHandler(object sender, RoutedEventArgs e)
