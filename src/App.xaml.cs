@@ -15,6 +15,7 @@ using Zalrevel.Events.Models.Common;
 using Zalrevel.Events.Models.Enums;
 using ObbeNor.FeatureServices;
 using Lleap.Common.Configs;
+using SharedConfigurations = Lleap.Common.Configs.SharedConfigurations;
 using Lleap.EventHub.Handler.Services.LleapEventHubHandler;
 using Lleap.Simulator.Update.Common;
 using Lleap.Simulator.Update.Library;

@@ -275,7 +275,7 @@ namespace ObbeNor
 
                                 Lleap.Common.Logger.Log.Info("Platform is " + platform.ToString());
 
-                                if (platform != SimMan.PlatformEnum.Win7)
+                                if (platform != SimMan.PlatformEnum.Legacy)
                                 {
                                     try
                                     {

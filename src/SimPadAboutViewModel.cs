@@ -175,7 +175,7 @@ namespace ObbeNor
 				Int32 channel = 0;
 				Int32 freq = 0;
 				String GHz = "2.4 GHz";
-				if (this.device.ParameterVersion != SimPadVersionType.VERSION_NUMERIC_FREQUENCY)
+				if (this.device.ParameterVersion != SimPadVersionType.VERSION_LEGACY)
 				{
 					Object channelObj = this.vscom.ParameterManager[VSParameterEnum.BUWiFiChannel];
 					if (channelObj == null)

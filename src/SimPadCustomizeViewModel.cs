@@ -412,7 +412,7 @@ namespace ObbeNor
 		/// <summary>
 		/// Leaving by any route except Back ends the simulator session.
 		/// </summary>
-		public override void Stop(Wizard.StopMethod stopMethod)
+		public override void Stop(StopMethod stopMethod)
 		{
 			if(stopMethod != StopMethod.Back)
 			{

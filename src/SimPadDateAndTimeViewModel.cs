@@ -219,7 +219,7 @@ namespace ObbeNor
 		/// <summary>
 		/// Leaving by any route except Back disconnects from the simulator.
 		/// </summary>
-		public override void Stop(Wizard.StopMethod stopMethod)
+		public override void Stop(StopMethod stopMethod)
 		{
 			if(stopMethod != StopMethod.Back)
 			{

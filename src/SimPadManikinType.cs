@@ -22,6 +22,10 @@ namespace ObbeNor
         MCK_INFANT,
         [System.ComponentModel.Description("ECG Trainer")]
         ECG_TRAINER,
+        [System.ComponentModel.Description("SimBaby AIM")]
+        SIM_B_AIM,
+        [System.ComponentModel.Description("Small Child")]
+        SIM_SMALL_CHILD,
         [System.ComponentModel.Description("Resusci Anne Simulator")]
         RA_SIM = 20,
         [System.ComponentModel.Description("SimJunior")]
@@ -40,6 +44,10 @@ namespace ObbeNor
         SIM_NEW_B_ADV,
         [System.ComponentModel.Description("SimMan ALS")]
         SIMMAN_ALS,
+        [System.ComponentModel.Description("SimNewB Basic")]
+        SIM_NEW_B_BASIC,
+        [System.ComponentModel.Description("SimNewB BLS")]
+        SIM_NEW_BLS,
         [System.ComponentModel.Description("Resusci Anne Plus")]
         RESUSCI_ANNE_PLUS = 40,
         [System.ComponentModel.Description("Resusci Baby")]
@@ -50,6 +58,10 @@ namespace ObbeNor
         RESUSCI_JUNIOR,
         [System.ComponentModel.Description("Premature Anne")]
         PREMATURE_ANNE = 50,
+        [System.ComponentModel.Description("Igor 4.7L")]
+        SIM_IGOR_4_7L = 60,
+        [System.ComponentModel.Description("Igor 3.4L")]
+        SIM_IGOR_3_4L,
         [System.ComponentModel.Description("SimBaby")]
         SIMBABY2 = 100,
         [System.ComponentModel.Description("SimNewB")]

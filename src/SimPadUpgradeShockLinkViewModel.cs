@@ -45,7 +45,7 @@ namespace ObbeNor
             _upgrader.StartUpgrade();
         }
 
-        public override void Stop(WizardStep.StopMethod method)
+        public override void Stop(StopMethod method)
         {
             base.Stop(method);
         }

@@ -81,7 +81,7 @@ namespace ObbeNor
                 {
                     case WifiNetworkType.CustomSimLink:
                         // Read the current channel
-                        if (device.ParameterVersion != ParameterVersionEnum.Old)
+                        if (device.ParameterVersion != SimPadVersionType.VERSION_LEGACY)
                         {
                             object channelObject = vscom.ParameterManager[VSParameterEnum.BUWiFiChannel];
                             if (channelObject != null)
@@ -123,7 +123,7 @@ namespace ObbeNor
 
         public bool SupportsFlightMode
         {
-            get { return device.ParameterVersion != ParameterVersionEnum.Old; }
+            get { return device.ParameterVersion != SimPadVersionType.VERSION_LEGACY; }
         }
 
         private int _currentNetworkChannel = 1;
@@ -396,7 +396,7 @@ namespace ObbeNor
             // Check for flight mode
             try
             {
-                if (device.ParameterVersion != ParameterVersionEnum.Old)
+                if (device.ParameterVersion != SimPadVersionType.VERSION_LEGACY)
                 {
 
                     if (vscom.ParameterManager.Contains(VSParameterEnum.BUFlightModeStatus))
@@ -778,7 +778,7 @@ namespace ObbeNor
         {
             get
             {
-                if (device.ParameterVersion != ParameterVersionEnum.Old)
+                if (device.ParameterVersion != SimPadVersionType.VERSION_LEGACY)
                 {
                     // New value
                     int val = Convert.ToInt32(vscom.ParameterManager[VSParameterEnum.BUWiFiState]);

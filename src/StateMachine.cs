@@ -145,7 +145,7 @@ namespace ObbeNor
                     return new SimPadViewModel(prev.ManikinInfo.Source as SimPadDevice) { CanGoBack = false };
                 }
 
-                if (prev.ManikinInfo.Type == ManikinFamilyType.Manikin)
+                if (prev.ManikinInfo.Type == ManikinFamilyType.SimMan3GFamily)
                 {
                     return new HelpFind3GViewModel(prev.ManikinInfo, false);
                 }
@@ -160,7 +160,7 @@ namespace ObbeNor
             {
                 var choice = step as SimPadUpgradeChoiceViewModel;
 
-                if (choice.UpgradeChoice == SimPadUpgradeChoiceViewModel.UpgradeChoiceEnum.UpgradeSimulator)
+                if (choice.UpgradeChoice == SimPadUpgradeChoiceViewModel.UpgradeChoiceEnum.UpgradeFirmware)
                 {
                     return new SimPadUpgradeViewModel(choice.SimPadDevice, choice.InstallerVersion, choice.DeviceVersion, choice.UpgradeFile) { CanGoBack = false };
                 }
@@ -182,7 +182,7 @@ namespace ObbeNor
                     return GetError(null, "Error", "Unable to find a previous step of type: " + typeof(SimPadViewModel));
                 }
 
-                if (prev.Result == SimPadViewModel.ResultEnum.ContinueUpgrade)
+                if (prev.Result == SimPadViewModel.ResultEnum.Upgrade)
                 {
 
                     return new SimPadUpgradeChoiceViewModel(prev, lleapEventHubHandlerService);

@@ -12,6 +12,7 @@ namespace ObbeNor
         Back,  // Back button
         Next,  // Next, Refresh buttons
         Close, // Close
+        NotChosen, // the step was left without a choice of the user
     }
 
     /// <summary>

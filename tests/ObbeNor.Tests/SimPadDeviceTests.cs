@@ -103,7 +103,7 @@ namespace ObbeNor.Tests
 		/// <summary>
 		/// One answer for an instance of serviceType with all its records, as a responder sends it.
 		/// </summary>
-		private static MDNSServiceItem Discover(string serviceType, string instanceName, string host, string[] txt, params string[] addresses)
+		internal static MDNSServiceItem Discover(string serviceType, string instanceName, string host, string[] txt, params string[] addresses)
 		{
 			var resolver = new BonjourResolver(new List<string> { serviceType });
 			DomainName instance = new DomainName(new[] { instanceName }.Concat(serviceType.Split('.')).Concat(new[] { "local" }).ToArray());

@@ -2,11 +2,34 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
+using System.Net.Sockets;
 using Xunit;
 
 namespace ObbeNor.Tests
 {
+	/// <summary>
+	/// The stand-in SSH device (stubs/simpad-device/start) on 127.0.0.1:22.
+	/// </summary>
+	internal static class SimPadDeviceStandIn
+	{
+		public const string Host = "127.0.0.1";
+
+		public static void Require()
+		{
+			try
+			{
+				using (var client = new TcpClient())
+				{
+					client.Connect(Host, 22);
+				}
+			}
+			catch (SocketException e)
+			{
+				throw new InvalidOperationException("The stand-in SSH device is not running on 127.0.0.1:22: run stubs/simpad-device/start as root first (README).", e);
+			}
+		}
+	}
+
 	/// <summary>
 	/// The jobs that talk to a unit over SSH, against the stand-in device (stubs/simpad-device/start),
 	/// which keeps the state of its classic unit under /data and of its Plus units under /home/simpad.
@@ -80,8 +103,7 @@ namespace ObbeNor.Tests
 		[Fact]
 		public void GeneratedTechnicalLogIsDownloaded()
 		{
-			var device = (SimPadDevice)FormatterServices.GetUninitializedObject(typeof(SimPadDevice));
-			device.Platform = SimPadPlatformType.PT_CAN_CPU_MODULE;
+			var device = new SimPadDevice(SimPadDeviceTests.Discover("_simmonitor._tcp", "CPU 1", "cpu-module-0042.local", new string[0], Host), ManikinFamilyType.CPUModule, true);
 			string remote = "/tmp/" + Guid.NewGuid().ToString("N") + "-sysinfo.dat";
 			string local = Path.Combine(NewLocalFolder(), "sysinfo.dat");
 			var uploader = new SimPadUploader(device.Platform, Host, Timeout);

@@ -119,3 +119,13 @@ namespace Lleap.EventHub.Handler.Services.LleapEventHubHandler
 		}
 	}
 }
+
+namespace Lleap.EventHub.Handler.Events
+{
+	/// <summary>
+	/// The program names this namespace only in using lines.
+	/// </summary>
+	public static class EventsNamespace
+	{
+	}
+}

@@ -9,6 +9,13 @@ namespace Lleap.Ui.Base.Bases.Windows
 	{
 		private readonly LleapEventHubHandlerService _eventHubHandler;
 
+		/// <summary>
+		/// XAML needs a parameterless constructor on a root element that has a name.
+		/// </summary>
+		public LleapBaseWindow() : this(LleapEventHubHandlerService.Instance())
+		{
+		}
+
 		public LleapBaseWindow(LleapEventHubHandlerService eventHubHandler)
 		{
 			_eventHubHandler = eventHubHandler;
