@@ -187,8 +187,9 @@ namespace ObbeNor
                 if (settings.ContainsKey(AGE_KEY))
                 {
                     // Any age above 70 maps to group 1; ModifySimulatorAgeAndGender writes 80 for
-                    // group 1 and 32766 for group 0.
-                    this.AgeGroupIndex = (Int16.Parse(settings[AGE_KEY]) > 70) ? 1 : 0;
+                    // group 1 and 32766, which is no age, for group 0.
+                    Int16 age = Int16.Parse(settings[AGE_KEY]);
+                    this.AgeGroupIndex = (age > 70 && age != 32766) ? 1 : 0;
                 }
             }
             else

@@ -9,13 +9,13 @@ using Xunit;
 namespace ObbeNor.Tests
 {
 	/// <summary>
-	/// SimMan against the stand-in simulator on 127.0.0.1, on the ports of the tests' App.config.
+	/// Tests against the stand-in simulator on 127.0.0.1, on the ports of the tests' App.config.
 	/// </summary>
-	public class SimManTests : System.IDisposable
+	public abstract class SimulatorTests : System.IDisposable
 	{
 		private static readonly int HttpPort = Tools.GetAppSettingOrDefault("LLEAPSUSPort", 0);
 		private static readonly int RemotingPort = Tools.GetAppSettingOrDefault("UpdateServicePort", 0);
-		private readonly Simulator simulator = new Simulator();
+		protected readonly Simulator simulator = new Simulator();
 		private SimulatorHost host;
 
 		public void Dispose()
@@ -23,9 +23,20 @@ namespace ObbeNor.Tests
 			host?.Dispose();
 		}
 
-		private SimMan Connect(bool http, bool remoting)
+		protected void Host(bool http, bool remoting)
 		{
 			host = new SimulatorHost(simulator, IPAddress.Loopback, http ? HttpPort : 0, remoting ? RemotingPort : 0);
+		}
+	}
+
+	/// <summary>
+	/// SimMan against the stand-in simulator.
+	/// </summary>
+	public class SimManTests : SimulatorTests
+	{
+		private SimMan Connect(bool http, bool remoting)
+		{
+			Host(http, remoting);
 			return new SimMan(IPAddress.Loopback, simulator.ComputerName);
 		}
 
