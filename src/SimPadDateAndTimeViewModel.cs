@@ -135,8 +135,8 @@ namespace ObbeNor
 		}
 
 		/// <summary>
-		/// True means the network needs a password, meaning it is not "SimLink". An empty name also
-		/// counts as true.
+		/// True only for the ad hoc network "SimLink", which takes no password. An empty name
+		/// counts as false.
 		/// </summary>
 		bool IsAdhoc
 		{
@@ -144,10 +144,10 @@ namespace ObbeNor
 			{
 				if (string.IsNullOrEmpty(networkText))
 				{
-					return true;
+					return false;
 				}
 
-				return networkText != AdHocNetworkName;
+				return networkText == AdHocNetworkName;
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace ObbeNor
 		{
 			get
 			{
-				return IsAdhoc;
+				return !IsAdhoc;
 			}
 		}
 		public string NetworkStatus
