@@ -762,6 +762,14 @@ namespace ObbeNor
 			}
 		}
 
+		public ICommand DateAndTimeCommand
+		{
+			get
+			{
+				return new DelegateCommand((o) => { Continue(ResultEnum.DateAndTime); }, null);
+			}
+		}
+
 		public ICommand ForceUpgradeSimulatorCommand
 		{
 			get

@@ -20,7 +20,7 @@ namespace ObbeNor.Tests
 	{
 		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
-		private static ControlUnitServer StartUnit()
+		internal static ControlUnitServer StartUnit()
 		{
 			var unit = new ControlUnitServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ControlUnitParameters.txt"));
 			unit.Start(0);
@@ -28,7 +28,7 @@ namespace ObbeNor.Tests
 			return unit;
 		}
 
-		private static VSCom Connect()
+		internal static VSCom Connect()
 		{
 			var vscom = new VSCom();
 			var connected = new ManualResetEventSlim();
@@ -41,7 +41,7 @@ namespace ObbeNor.Tests
 		/// <summary>
 		/// Registers the parameters and waits, as SimPadViewModel.Start does, until each has arrived.
 		/// </summary>
-		private static void RegisterAndWait(VSParameterManager manager, params VSParameterEnum[] parameters)
+		internal static void RegisterAndWait(VSParameterManager manager, params VSParameterEnum[] parameters)
 		{
 			var pending = new HashSet<VSParameterEnum>(parameters);
 			var received = new ManualResetEventSlim();

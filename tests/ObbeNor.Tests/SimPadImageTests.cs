@@ -19,7 +19,7 @@ namespace ObbeNor.Tests
 	public class SimPadImageTests
 	{
 		private const string FeedPath = "software/release/SimPad/Updates-imx6-imx8/updates.json";
-		private static readonly string UpdatesFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Zalrevel Medical", "SFNW", "Updates");
+		internal static readonly string UpdatesFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Zalrevel Medical", "SFNW", "Updates");
 
 		[Fact]
 		public void GetAvailableDownloadVersionTakesTheFirstEntryOfTheGroupFromTheFeed()
@@ -104,7 +104,7 @@ namespace ObbeNor.Tests
 		/// <summary>
 		/// The update server on 127.0.0.1, on a free port that the update-address helper's setting is pointed at.
 		/// </summary>
-		private sealed class LocalHttpServer : IDisposable
+		internal sealed class LocalHttpServer : IDisposable
 		{
 			private readonly HttpListener _listener = new HttpListener();
 			private readonly int _port;
