@@ -28,14 +28,6 @@ namespace ObbeNor.Tests
 			return new SimMan3GCustomizeViewModel(info);
 		}
 
-		/// <summary>
-		/// Runs a private asynchronous step of the view model to its end.
-		/// </summary>
-		private static void Run(object viewModel, string method)
-		{
-			((Task)viewModel.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(viewModel, null)).Wait();
-		}
-
 		private static void Set(object viewModel, string property, object value)
 		{
 			viewModel.GetType().GetProperty(property, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewModel, value);
@@ -100,14 +92,14 @@ namespace ObbeNor.Tests
 			viewModel.AgeGroupIndex = 1;
 			viewModel.PatientGenderIndex = 1;
 			Assert.True(viewModel.CanApplyChanges);
-			Run(viewModel, "ModifySimulatorAgeAndGender");
+			SimPadUpgradeStepTests.Run(viewModel, "ModifySimulatorAgeAndGender");
 			Assert.Equal("80", simulator.CustomSettings["age"]);
 			Assert.Equal("2", simulator.CustomSettings["isMale"]);
 			Assert.False(viewModel.CanApplyChanges);
 
 			viewModel.AgeGroupIndex = 0;
 			viewModel.PatientGenderIndex = 0;
-			Run(viewModel, "ModifySimulatorAgeAndGender");
+			SimPadUpgradeStepTests.Run(viewModel, "ModifySimulatorAgeAndGender");
 			Assert.Equal("32766", simulator.CustomSettings["age"]);
 			Assert.Equal("1", simulator.CustomSettings["isMale"]);
 			Assert.Equal(0, viewModel.AgeGroupIndex);
@@ -151,11 +143,11 @@ namespace ObbeNor.Tests
 			Set(viewModel, "FilterStatus", false);
 			Assert.True(viewModel.FilterVerification);
 
-			Run(viewModel, "RefreshServiceUserStatusAsync");
+			SimPadUpgradeStepTests.Run(viewModel, "RefreshServiceUserStatusAsync");
 			Assert.Null(viewModel.IsServiceUserActive);
 			Assert.False(viewModel.IsOpenRemoteAccessEnabled);
 			simulator.ServiceUser.CreateServiceUser("Strong-Pass1");
-			Run(viewModel, "RefreshServiceUserStatusAsync");
+			SimPadUpgradeStepTests.Run(viewModel, "RefreshServiceUserStatusAsync");
 			Assert.True(viewModel.IsOpenRemoteAccessEnabled);
 		}
 
@@ -166,7 +158,7 @@ namespace ObbeNor.Tests
 			var viewModel = new SetRemoteAccessViewModel(IPAddress.Loopback, simulator.ComputerName);
 			viewModel.RemoteAccessPassword = "Remote-Pass1";
 
-			Run(viewModel, "LegacyRemoteAccessSetProcedure");
+			SimPadUpgradeStepTests.Run(viewModel, "LegacyRemoteAccessSetProcedure");
 
 			Assert.Equal("Remote-Pass1", simulator.RemoteAccessPassword);
 			Assert.Equal(ObbeNor.Properties.Resources.RemotePassSet, viewModel.ErrorText);

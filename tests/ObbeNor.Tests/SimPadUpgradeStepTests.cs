@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using ObbeNor.Properties;
 using Xunit;
 
@@ -21,9 +22,12 @@ namespace ObbeNor.Tests
 			return new SimPadDevice(SimPadDeviceTests.Discover("_simlink._tcp", "Lab 2", "linkbox-001234.local", new[] { "ver=7.3.2", "pf=3" }, SimPadDeviceStandIn.Host), ManikinFamilyType.LinkBox, true);
 		}
 
-		private static void Run(object step, string method)
+		/// <summary>
+		/// Runs a private step of a view model, which Start or a WPF command hands on to, to its end.
+		/// </summary>
+		internal static void Run(object step, string method)
 		{
-			step.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(step, null);
+			(step.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(step, null) as Task)?.Wait();
 		}
 
 		[Fact]
