@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using ObbeNor.Properties;
@@ -110,6 +111,11 @@ namespace ObbeNor
       }
       SimMan3G.SimMan3GDetection(ref manikinInfoList, SetMessage);
       SimPadViewModel.SimPadDetection(ref manikinInfoList, SetMessage);
+      SimPadUSBViewModel.HasSimPadAttached(out List<DriveInfo> simPadDrives);
+      foreach (DriveInfo drive in simPadDrives)
+      {
+        manikinInfoList.Add(new ManikinInfo(Localization.Translate("SimPad over USB"), ManikinFamilyType.SimPadUSB, drive.Name, drive.Name, true));
+      }
 
       string commandLineName = null;
       foreach (string arg in Environment.GetCommandLineArgs())

@@ -1,12 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
+using Lleap.Ui.Base.Bases.UserControls;
 
 namespace ObbeNor
 {
   /// <summary>
   /// Interaction logic for ErrorView.xaml
   /// </summary>
-  public partial class ErrorView : UserControl
+  public partial class ErrorView : LleapBaseSpecialIotUserControl
   {
     public ErrorView()
     {

@@ -63,6 +63,10 @@ namespace ObbeNor
 			{
 				NotifyPropertyChanged(() => this.NetworkStatus);
 			}
+			else if(parEnum == VSParameterEnum.BUWiFiSsid)
+			{
+				NotifyPropertyChanged(() => this.Parameters);
+			}
 		}
 
 		public string NetworkText

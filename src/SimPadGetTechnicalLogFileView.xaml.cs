@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using Lleap.Ui.Base.Bases.UserControls;
 
 
 namespace ObbeNor
@@ -6,7 +7,7 @@ namespace ObbeNor
     /// <summary>
     /// Interaction logic for SimPadGetTechnicalLogFileView.xaml
     /// </summary>
-    public partial class SimPadGetTechnicalLogFileView : UserControl
+    public partial class SimPadGetTechnicalLogFileView : LleapBaseSpecialIotUserControl
     {
         /// <summary>
         /// Code-behind for the view. All logic is in the view model.

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using Lleap.Ui.Base.Bases.UserControls;
 
 
 namespace ObbeNor
@@ -6,7 +7,7 @@ namespace ObbeNor
     /// <summary>
     /// Interaction logic for SimPadGetUpdateLogFile.xaml
     /// </summary>
-    public partial class SimPadGetUpdateLogFile : UserControl
+    public partial class SimPadGetUpdateLogFile : LleapBaseSpecialIotUserControl
     {
         /// <summary>
         /// Code-behind for the view. All logic is in the view model.

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Lleap.Ui.Base.Bases.UserControls;
 using System.Threading;
 
 
@@ -12,7 +13,7 @@ namespace ObbeNor
     /// <summary>
     /// Interaction logic for SimPadStartCanConfigurator.xaml
     /// </summary>
-    public partial class SimPadStartCanConfigurator : UserControl
+    public partial class SimPadStartCanConfigurator : LleapBaseSpecialIotUserControl
     {
         public SimPadStartCanConfigurator()
         {

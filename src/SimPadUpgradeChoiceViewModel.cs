@@ -268,14 +268,14 @@ namespace ObbeNor
         }
 
         /// <summary>
-        /// ShockLink can be upgraded only when a module reported a version and the offered update
-        /// differs from it. Any difference counts, so an older offered version also qualifies.
+        /// ShockLink can be upgraded only when a module reported a version and the unit offers an
+        /// update that differs from it. Any difference counts, so an older offered version also qualifies.
         /// </summary>
         public bool LinkboxCanUpgradeShockLink
         {
             get
             {
-                return (LinkboxHasShockLink && (_shockLinkUpdateVersion != _shockLinkVersion));
+                return (LinkboxHasShockLink && !String.IsNullOrEmpty(_shockLinkUpdateVersion) && (_shockLinkUpdateVersion != _shockLinkVersion));
             }
         }
         public string ShockLinkVersion{

@@ -1,11 +1,12 @@
 namespace ObbeNor
 {
     using System.Windows.Controls;
+    using Lleap.Ui.Base.Bases.UserControls;
 
     /// <summary>
     /// Interaction logic for SimPadUpgradeView.xaml
     /// </summary>
-    public partial class SimPadUpgradeView : UserControl
+    public partial class SimPadUpgradeView : LleapBaseSpecialIotUserControl
     {
         #region Constructor 
         /// <summary>

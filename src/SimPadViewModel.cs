@@ -68,6 +68,14 @@ namespace ObbeNor
 			}
 		}
 
+		public string DeviceTypeName
+		{
+			get
+			{
+				return deviceTypeName;
+			}
+		}
+
 		private bool first = true;
 
 		public SimPadViewModel(SimPadDevice device)
@@ -594,6 +602,7 @@ namespace ObbeNor
 							}
 						};
 
+						waitHandle.Reset();
 						vscom.ParameterManager.Register(VSParameterEnum.BUSystemVersion);
 						// The return value is ignored. Whatever is still pending after 10 seconds
 						// is detected through filter_version.

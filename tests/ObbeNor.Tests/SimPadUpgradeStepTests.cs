@@ -76,6 +76,31 @@ namespace ObbeNor.Tests
 		}
 
 		[Fact]
+		public void UpgradeChoiceOffersTheShockLinkUpgradeOnlyWhenTheUnitOffersAnUpdate()
+		{
+			using (var unit = ControlUnitLinkTests.StartUnit())
+			{
+				// As Start wires the upgrader, which names App and does not run under Mono.
+				var step = new SimPadUpgradeChoiceViewModel(new SimPadViewModel(ClassicLinkBox()), null);
+				step.ShockUpgrader = new ShockLinkUpgrader(ControlUnitLinkTests.Connect());
+				step.ShockUpgrader.SubscribeVersionChanged(step.ShockLinkVersionChanged);
+				step.ShockUpgrader.SubscribeUpdateVersionChanged(step.ShockLinkUpdateVersionChanged);
+				var reported = new ManualResetEventSlim();
+				step.ShockUpgrader.SubscribeProgressChanged(progress => reported.Set());
+
+				step.ShockUpgrader.Start();
+
+				// The unit sends the watched values in order: the version, no update (ffffffff), the progress.
+				Assert.True(reported.Wait(Timeout));
+				Assert.True(step.LinkboxHasShockLink);
+				Assert.False(step.LinkboxCanUpgradeShockLink);
+				unit.SetValue("ShockLinkFirmwareUpdateVersion", "1.3.0");
+				Assert.True(SpinWait.SpinUntil(() => step.LinkboxCanUpgradeShockLink, Timeout));
+				Assert.Equal(string.Format(Resources.UpgradeShockLinkFirmwareFormat, "1.3.0"), step.UpgradeShocklinkText);
+			}
+		}
+
+		[Fact]
 		public void LanUpgradeOfAClassicUnitRunsTheScriptThenInstallsTheImage()
 		{
 			SimPadDeviceStandIn.Require();

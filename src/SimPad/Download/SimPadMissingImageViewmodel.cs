@@ -186,6 +186,7 @@ namespace ObbeNor.SimPad.Download
             StopDownload();
             IsDownloadFailed = true;
             IsDownloading = false;
+            _closeAction(false);
         }
 
         public void StopTicker()

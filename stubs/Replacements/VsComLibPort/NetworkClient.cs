@@ -80,11 +80,17 @@ namespace VsComLibPort
 			return true;
 		}
 
+		/// <summary>
+		/// A value or event sent while not connected is logged and dropped, as the program never
+		/// guards its calls. The log names the reference and the value's name, never a composite's
+		/// value, so no Wi-Fi password reaches it.
+		/// </summary>
 		internal void Send(params string[] fields)
 		{
-			if (writer == null)
+			if (writer == null || closing)
 			{
-				throw new InvalidOperationException("Not connected to the control unit.");
+				Lleap.Common.Logger.Log.Info("VsComLibPort: not connected to the control unit, dropped: " + string.Join(" ", fields, 0, Math.Min(fields.Length, 2)));
+				return;
 			}
 			lock (writer)
 			{
