@@ -179,8 +179,8 @@ namespace ObbeNor
                         string sec = "";
 
                         Tuple<IPAddress, MDNSServiceItem> sourceInformation = null;
-                        // Without an mDNS tuple as source, ip stays empty. IPAddress.Parse("")
-                        // then throws, and the outer catch only logs it.
+                        // Without an mDNS tuple as source there is no simulator: ip, name and sec
+                        // stay empty.
                         if (_manikinInfo == null || _manikinInfo.Source == null || !(_manikinInfo.Source is Tuple<IPAddress, MDNSServiceItem>))
                         {
                             ip = "";
@@ -201,6 +201,22 @@ namespace ObbeNor
                             sec = sourceInformation.Item2 != null && sourceInformation.Item2.TxtDictionary != null && sourceInformation.Item2.TxtDictionary.ContainsKey("sec") ? sourceInformation.Item2.TxtDictionary["sec"] : "";
                         }
 
+                        ButtonItems.Add(
+                            new ButtonItemInfo(
+                                Properties.Resources.Button_Launch3GNetworkConfig,
+                                "",
+                                new DelegateCommand((o) =>
+                                    {
+                                        OnLaunch3GNetworkConfig(ip, name, sec);
+                                    },
+                                    null)));
+
+                        // Without a simulator only what needs none is offered.
+                        if (sourceInformation == null)
+                        {
+                            return;
+                        }
+
                         simMan = new SimMan(sourceInformation?.Item1 ?? IPAddress.Parse(ip), name);
                         String osInfo = await simMan.GetOSInformation();
                         SimMan.PlatformEnum platform = await simMan.GetPlatform();
@@ -217,16 +233,6 @@ namespace ObbeNor
                         {
                             this.IsManikinOSAllowed = false;
                         }
-
-                        ButtonItems.Add(
-                            new ButtonItemInfo(
-                                Properties.Resources.Button_Launch3GNetworkConfig,
-                                "",
-                                new DelegateCommand((o) =>
-                                    {
-                                        OnLaunch3GNetworkConfig(ip, name, sec);
-                                    },
-                                    null)));
 
                         // Without an mDNS service record the update client cannot be offered. The
                         // missing-mDNS notice only shows when the OS is allowed.
@@ -384,6 +390,7 @@ namespace ObbeNor
                                 Lleap.Common.Logger.Log.Error(ex.ToString());
                                 this.NotifyPropertyChanged("ButtonItems");
                             }
+                            this.Contacting = false;
 
                         });
 

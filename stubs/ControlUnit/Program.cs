@@ -1,7 +1,9 @@
 // Stand-in control unit program (see ControlUnitServer.cs): ControlUnit.exe [port] [parameter file].
-// Defaults: port 7558 and ControlUnitParameters.txt beside the program.
+// Defaults: port 7558 and ControlUnitParameters.txt beside the program. It announces the unit over mDNS
+// (_simlink._tcp on the host BUHostName, TXT ver and pf from its parameter table) until it stops.
 using System;
 using System.IO;
+using System.Net;
 
 namespace ControlUnit
 {
@@ -14,11 +16,15 @@ namespace ControlUnit
 			using (var unit = new ControlUnitServer(parameterFile))
 			{
 				unit.Start(port);
-				Console.WriteLine("Control unit on 127.0.0.1:{0}. Type name=value to change a parameter, an empty line to stop.", unit.Port);
-				string line;
-				while (!string.IsNullOrEmpty(line = Console.ReadLine()))
+				using (new StandIns.MdnsAnnouncement(unit.GetValue("LinkBoxName"), "_simlink._tcp", unit.GetValue("BUHostName"), IPAddress.Loopback, unit.Port,
+					"ver=" + unit.GetValue("BUSystemVersion"), "pf=" + unit.GetValue("PlatformUsed")))
 				{
-					unit.SetValue(line);
+					Console.WriteLine("Control unit on 127.0.0.1:{0}. Type name=value to change a parameter, an empty line to stop.", unit.Port);
+					string line;
+					while (!string.IsNullOrEmpty(line = Console.ReadLine()))
+					{
+						unit.SetValue(line);
+					}
 				}
 			}
 		}

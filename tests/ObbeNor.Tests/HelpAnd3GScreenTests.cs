@@ -109,13 +109,18 @@ namespace ObbeNor.Tests
 		[Fact]
 		public void UnreachableSimulatorShowsTheErrorUntilRetryReachesIt()
 		{
+			Host(http: true, remoting: false);
 			SimMan3GCustomizeViewModel viewModel = Customize();
 			viewModel.Start(CancellationToken.None);
+			Assert.False(viewModel.ComError);
+
+			Dispose();
+			viewModel.RetryCommand.Execute(null);
+			Assert.True(SpinWait.SpinUntil(() => !viewModel.Contacting, 10000));
 			Assert.True(viewModel.ComError);
 
-			// A SimMan that found no HTTP API at its start goes on over remoting.
 			simulator.CustomSettings["age"] = "75";
-			Host(http: true, remoting: true);
+			Host(http: true, remoting: false);
 			viewModel.RetryCommand.Execute(null);
 
 			Assert.True(SpinWait.SpinUntil(() => !viewModel.Contacting, 10000));

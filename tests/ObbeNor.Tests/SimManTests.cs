@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
+using System.Runtime.Remoting;
 using System.Threading.Tasks;
 using Lleap.Simulator.Update.Common.Services.ServiceUserApiClient;
 using ObbeNor;
@@ -91,11 +92,9 @@ namespace ObbeNor.Tests
 		}
 
 		[Fact]
-		public async Task WithoutSimulatorGetPlatformFallsBackToLegacy()
+		public void WithoutSimulatorNoConnectionIsMade()
 		{
-			var simMan = new SimMan(IPAddress.Loopback, "absent");
-
-			Assert.Equal(SimMan.PlatformEnum.Legacy, await simMan.GetPlatform());
+			Assert.Throws<RemotingException>(() => new SimMan(IPAddress.Loopback, "absent"));
 		}
 
 		[Fact]

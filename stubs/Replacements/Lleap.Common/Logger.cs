@@ -28,7 +28,7 @@ namespace Lleap.Common.Logger.Models
 		public Configuration(NameValueCollection settings)
 		{
 			LogLocation = settings["Logger:LogLocation"] ?? Path.GetTempPath();
-			string name = settings["Logger:LogFileName"] ?? (Assembly.GetEntryAssembly()?.GetName().Name ?? "application") + ".log";
+			string name = (Assembly.GetEntryAssembly()?.GetName().Name ?? "application") + ".log";
 			CompleteLoggingFilePath = Path.Combine(LogLocation, name);
 		}
 

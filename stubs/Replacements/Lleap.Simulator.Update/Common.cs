@@ -1,5 +1,5 @@
-// Replacement for the 3G simulator's update-service library (Lleap.Simulator.Update.Common): the clock
-// correction for its time-based one-time codes, and the names that the program's using aliases need.
+// Replacement for the 3G simulator's update-service library (Lleap.Simulator.Update.Common): the call that
+// hands it the simulator's clock, and the names that the program's using aliases need.
 using System;
 
 namespace Lleap.Simulator.Update.Common
@@ -7,13 +7,11 @@ namespace Lleap.Simulator.Update.Common
 	public static class TotpServiceStatic
 	{
 		/// <summary>
-		/// How far the simulator's clock runs ahead of this machine's.
+		/// The correction is for the time-based one-time codes, which nothing that the program calls
+		/// makes, so nothing is kept.
 		/// </summary>
-		public static TimeSpan TimeCorrection { get; private set; }
-
 		public static void SetTimeCorrection(DateTime serverTimeUtc)
 		{
-			TimeCorrection = serverTimeUtc - DateTime.UtcNow;
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // Replacement for the 3G simulator's update-service library (UpdateService): the simulator's remote object,
 // whose work is done on the simulator (stubs/Simulator3G), and the client that reaches it over .NET
-// Remoting. Remoting calls block, so the client runs each on the thread pool.
+// Remoting. As a remoting proxy call does, each call runs on the caller's thread and hands back a
+// completed task, so a refused connection throws from the call.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -42,25 +43,29 @@ namespace UpdateService
 			_server = server;
 		}
 
-		public Task<string> GetPlatform() => Task.Run(() => _server.GetPlatform());
-		public Task<bool> SetNetworkConfiguration(string profile) => Task.Run(() => _server.SetNetworkConfiguration(profile));
-		public Task<bool> SetNetworkEAPUserData(string profile, string xml) => Task.Run(() => _server.SetNetworkEAPUserData(profile, xml));
-		public Task<List<Dictionary<string, string>>> GetAvailableWifiNetworks() => Task.Run(() => _server.GetAvailableWifiNetworks());
-		public Task<string> GetNetworkConfiguration() => Task.Run(() => _server.GetNetworkConfiguration());
-		public Task<string> GetWin10SOMStatus() => Task.Run(() => _server.GetWin10SOMStatus());
-		public Task<string> GetSOMImageVersion() => Task.Run(() => _server.GetSOMImageVersion());
-		public Task<string> GetSimSWInstallationVersion() => Task.Run(() => _server.GetSimSWInstallationVersion());
-		public Task<bool> CheckPhysicalVerification() => Task.Run(() => _server.CheckPhysicalVerification());
-		public Task<bool> SetRemoteAccess(string pass) => Task.Run(() => _server.SetRemoteAccess(pass));
-		public Task<bool> PlaySound(string path) => Task.Run(() => _server.PlaySound(path));
-		public Task<RunScriptResponseDto> RunScript(string script, int timeout) => Task.Run(() => _server.RunScript(script, timeout));
-		public Task<Dictionary<string, string>> GetSimulatorCustomSettings() => Task.Run(() => _server.GetSimulatorCustomSettings());
-		public Task<bool> IsDiskFilterOn() => Task.Run(() => _server.IsDiskFilterOn());
-		public Task<bool> SetSimulatorCustomSettings(Dictionary<string, string> map) => Task.Run(() => _server.SetSimulatorCustomSettings(map));
-		public Task CommitAndReboot() => Task.Run(() => _server.CommitAndReboot());
-		public Task<int?> GetAvailableDiskSpaceSystemDrivePercentage() => Task.Run(() => _server.GetAvailableDiskSpaceSystemDrivePercentage());
-		public Task<int?> GetAvailableDiskSpaceConfigDrivePercentage() => Task.Run(() => _server.GetAvailableDiskSpaceConfigDrivePercentage());
-		public Task<int?> GetAvailableDiskSpaceDataDrivePercentage() => Task.Run(() => _server.GetAvailableDiskSpaceDataDrivePercentage());
+		public Task<string> GetPlatform() => Task.FromResult(_server.GetPlatform());
+		public Task<bool> SetNetworkConfiguration(string profile) => Task.FromResult(_server.SetNetworkConfiguration(profile));
+		public Task<bool> SetNetworkEAPUserData(string profile, string xml) => Task.FromResult(_server.SetNetworkEAPUserData(profile, xml));
+		public Task<List<Dictionary<string, string>>> GetAvailableWifiNetworks() => Task.FromResult(_server.GetAvailableWifiNetworks());
+		public Task<string> GetNetworkConfiguration() => Task.FromResult(_server.GetNetworkConfiguration());
+		public Task<string> GetWin10SOMStatus() => Task.FromResult(_server.GetWin10SOMStatus());
+		public Task<string> GetSOMImageVersion() => Task.FromResult(_server.GetSOMImageVersion());
+		public Task<string> GetSimSWInstallationVersion() => Task.FromResult(_server.GetSimSWInstallationVersion());
+		public Task<bool> CheckPhysicalVerification() => Task.FromResult(_server.CheckPhysicalVerification());
+		public Task<bool> SetRemoteAccess(string pass) => Task.FromResult(_server.SetRemoteAccess(pass));
+		public Task<bool> PlaySound(string path) => Task.FromResult(_server.PlaySound(path));
+		public Task<RunScriptResponseDto> RunScript(string script, int timeout) => Task.FromResult(_server.RunScript(script, timeout));
+		public Task<Dictionary<string, string>> GetSimulatorCustomSettings() => Task.FromResult(_server.GetSimulatorCustomSettings());
+		public Task<bool> IsDiskFilterOn() => Task.FromResult(_server.IsDiskFilterOn());
+		public Task<bool> SetSimulatorCustomSettings(Dictionary<string, string> map) => Task.FromResult(_server.SetSimulatorCustomSettings(map));
+		public Task CommitAndReboot()
+		{
+			_server.CommitAndReboot();
+			return Task.CompletedTask;
+		}
+		public Task<int?> GetAvailableDiskSpaceSystemDrivePercentage() => Task.FromResult(_server.GetAvailableDiskSpaceSystemDrivePercentage());
+		public Task<int?> GetAvailableDiskSpaceConfigDrivePercentage() => Task.FromResult(_server.GetAvailableDiskSpaceConfigDrivePercentage());
+		public Task<int?> GetAvailableDiskSpaceDataDrivePercentage() => Task.FromResult(_server.GetAvailableDiskSpaceDataDrivePercentage());
 		public void ConnectToWifiProfile(string profile) => _server.ConnectToWifiProfile(profile);
 
 		/// <summary>
