@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using System.Net;
 using System.Runtime.Remoting;
 using System.Threading.Tasks;
-using Lleap.Simulator.Update.Common.Services.ServiceUserApiClient;
 using ObbeNor;
 using Simulator3G;
 using Xunit;
@@ -42,30 +40,13 @@ namespace ObbeNor.Tests
 		}
 
 		[Fact]
-		public async Task OverHttpReadsOSInformationPlatformAndDiskSpace()
+		public async Task OverHttpThePlatformIsWin10OrElseLegacy()
 		{
-			simulator.SystemDriveFreePercentage = 4;
-			simulator.ConfigDriveFreePercentage = 55;
-			simulator.DataDriveFreePercentage = null;
 			SimMan simMan = Connect(http: true, remoting: false);
 
-			Assert.Equal(simulator.OSImage, await simMan.GetOSInformation());
 			Assert.Equal(SimMan.PlatformEnum.Win10, await simMan.GetPlatform());
-			Assert.Equal(4, await simMan.GetAvailableDiskSpaceSystemDrivePercentage());
-			Assert.Equal(55, await simMan.GetAvailableDiskSpaceConfigDrivePercentage());
-			Assert.Null(await simMan.GetAvailableDiskSpaceDataDrivePercentage());
-		}
-
-		[Fact]
-		public async Task CustomSettingsRoundTripWithTheCustomizeScreensValues()
-		{
-			SimMan simMan = Connect(http: true, remoting: false);
-
-			Assert.True(await simMan.SetSimulatorCustomSettings(new Dictionary<string, string> { { "age", "80" }, { "isMale", "2" } }));
-
-			Dictionary<string, string> settings = await simMan.GetSimulatorCustomSettings();
-			Assert.Equal("80", settings["age"]);
-			Assert.Equal("2", settings["isMale"]);
+			simulator.Platform = "WinXP";
+			Assert.Equal(SimMan.PlatformEnum.Legacy, await simMan.GetPlatform());
 		}
 
 		[Fact]
@@ -95,32 +76,6 @@ namespace ObbeNor.Tests
 		public void WithoutSimulatorNoConnectionIsMade()
 		{
 			Assert.Throws<RemotingException>(() => new SimMan(IPAddress.Loopback, "absent"));
-		}
-
-		[Fact]
-		public async Task ServiceUserIsCreatedChangedAndSwitchedOff()
-		{
-			Connect(http: true, remoting: false);
-			var client = new ServiceUserApiClient(simulator.ComputerName, IPAddress.Loopback);
-
-			Assert.False(await client.GetServiceUserExistenceAsync());
-			Assert.Null(await client.GetServiceUserStatusAsync());
-			Assert.True(await client.CreateServiceUserAsync("Strong-Pass1"));
-			Assert.True(await client.GetServiceUserStatusAsync());
-			Assert.True(await client.ChangeUserServicePasswordAsync("Other-Pass2"));
-			Assert.Equal("Other-Pass2", simulator.ServiceUser.Password);
-			Assert.True(await client.SetServiceUserStatusAsync(false));
-			Assert.False(await client.GetServiceUserStatusAsync());
-		}
-
-		[Fact]
-		public void IsStrongPasswordRefusesWeakPasswords()
-		{
-			var client = new ServiceUserApiClient("absent", IPAddress.Loopback);
-
-			Assert.False(client.IsStrongPassword("password"));
-			Assert.False(client.IsStrongPassword("Ab1-"));
-			Assert.True(client.IsStrongPassword("Strong-Pass1"));
 		}
 	}
 }

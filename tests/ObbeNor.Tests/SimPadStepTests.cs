@@ -8,8 +8,9 @@ namespace ObbeNor.Tests
 {
 	/// <summary>
 	/// The control-unit steps through their view models: the parameter steps against the stand-in
-	/// control unit, the SSH steps against the stand-in device on 127.0.0.1:22. The update log,
-	/// technical log and Wi-Fi connect jobs name WPF types and do not run under Mono.
+	/// control unit, the SSH steps against the stand-in device on 127.0.0.1:22. The Start of the
+	/// update-log and technical-log steps names WPF types: the work that it hands on to is run by
+	/// name. The Wi-Fi connect job names WPF types and does not run under Mono.
 	/// </summary>
 	public class SimPadStepTests
 	{
@@ -132,6 +133,49 @@ namespace ObbeNor.Tests
 				Assert.True(wifi.IsFlightMode);
 				Assert.Equal(SimPadWifiViewModel.ConnectionStateEnum.FlightMode, wifi.ConnectionState);
 			}
+		}
+
+		/// <summary>
+		/// Runs a log step's download into a new folder and gives every file written. The step joins
+		/// the folder and a file's name with a backslash, which on Linux names a file beside the folder.
+		/// </summary>
+		private static string[] Download(object step)
+		{
+			SimPadDeviceStandIn.Require();
+			string parent = SimPadUploaderTests.NewLocalFolder();
+			SimPadUpgradeStepTests.Run(step, "Download", Directory.CreateDirectory(Path.Combine(parent, "logs")).FullName);
+			return Directory.GetFiles(parent, "*", SearchOption.AllDirectories);
+		}
+
+		[Fact]
+		public void UpdateLogStepDownloadsThePlusLogAndEveryPlus2Log()
+		{
+			var plus = new SimPadDevice(SimPadDeviceTests.Discover("_ssh._tcp", "Pad 1", "simpad-ab0001.local", new[] { "pf=PT_SIMPAD_PLUS" }, SimPadDeviceStandIn.Host), ManikinFamilyType.SimPad, true);
+
+			string log = Assert.Single(Download(new SimPadGetUpdateLogFileViewModel(plus)));
+			Assert.EndsWith("_spu-upgrade-stage3.log", log);
+			Assert.Contains("SP-20431_", log);
+			Assert.Equal(File.ReadAllText("/opt/simpad/var/log/spu-upgrade-stage3.log"), File.ReadAllText(log));
+
+			string[] logs = Download(new SimPadGetUpdateLogFileViewModel(Device()));
+			Assert.Equal(new[] { "simpad.log", "simpad.log.1", "spu-upgrade-stage3.log" }, logs.Select(Path.GetFileName).OrderBy(name => name));
+			Assert.All(logs, file => Assert.Equal(File.ReadAllText("/opt/simpad/var/log/" + Path.GetFileName(file)), File.ReadAllText(file)));
+		}
+
+		[Fact]
+		public void TechnicalLogStepGeneratesTheLogOnTheUnitAndDownloadsIt()
+		{
+			var module = new SimPadDevice(SimPadDeviceTests.Discover("_simmonitor._tcp", "CPU 1", "cpu-module-0042.local", new string[0], SimPadDeviceStandIn.Host), ManikinFamilyType.CPUModule, true);
+			var step = new SimPadGetTechnicalLogFileViewModel(module);
+			DateTime start = DateTime.UtcNow.AddSeconds(-1);
+
+			SimPadUpgradeStepTests.Run(step, "GenerateLogFile");
+			string log = Assert.Single(Download(step));
+
+			// The stand-in unit is this machine, so the file that the unit generated is seen here too.
+			Assert.True(File.GetLastWriteTimeUtc("/tmp/spu-sysinfo.dat") >= start);
+			Assert.EndsWith("_spu-sysinfo.dat", log);
+			Assert.Contains("9.4.1.116-release", File.ReadAllText(log));
 		}
 
 		[Fact]

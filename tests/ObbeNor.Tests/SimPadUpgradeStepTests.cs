@@ -25,21 +25,21 @@ namespace ObbeNor.Tests
 		/// <summary>
 		/// Runs a private step of a view model, which Start or a WPF command hands on to, to its end.
 		/// </summary>
-		internal static void Run(object step, string method)
+		internal static void Run(object step, string method, params object[] arguments)
 		{
-			(step.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(step, null) as Task)?.Wait();
+			(step.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(step, arguments) as Task)?.Wait();
 		}
 
 		[Fact]
-		public void DateAndTimeButtonHandsItsResultOnThroughNext()
+		public void UpgradeButtonHandsItsResultOnThroughNext()
 		{
 			var step = new SimPadViewModel(ClassicLinkBox());
 			bool next = false;
 			step.NextEvent += sender => next = true;
 
-			step.DateAndTimeCommand.Execute(null);
+			step.UpgradeCommand.Execute(null);
 
-			Assert.Equal(SimPadViewModel.ResultEnum.DateAndTime, step.Result);
+			Assert.Equal(SimPadViewModel.ResultEnum.Upgrade, step.Result);
 			Assert.True(next && step.IsReadyForNext);
 		}
 

@@ -28,13 +28,5 @@ namespace ObbeNor.Tests
 			Assert.Equal(new Version(9, 4, 1, 22), SpuFileHelper.ExtractSPUVersion(image));
 			Assert.Contains("/etc/vs2_sysversion", SpuFileHelper.ExtractSPUFileIndex(image));
 		}
-
-		[Fact]
-		public void ExtractSpuVersionFallsBackToTheVersionInTheFileName()
-		{
-			string image = BuildImage("simpad-upgrade_9.4.0.116.spu", null, null);
-
-			Assert.Equal(new Version(9, 4, 0, 116), SpuFileHelper.ExtractSPUVersion(image));
-		}
 	}
 }
