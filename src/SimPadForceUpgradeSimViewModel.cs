@@ -47,8 +47,7 @@ namespace ObbeNor
         #region Public Methods
         /// <summary>
         /// Reads the current update parameters before subscribing to changes, so the view starts
-        /// with the device's present state. The subscription stays for the life of the view model
-        /// and is not removed in Stop.
+        /// with the device's present state. Stop removes the subscription and Start renews it.
         /// </summary>
         public SimPadForceUpgradeSimViewModel(SimPadDevice device, VSCom vscom)
         {
@@ -267,6 +266,8 @@ namespace ObbeNor
         public override void Start(CancellationToken cancellationToken)
         {
             CanGoBack = true;
+            vscom.ParameterManager.ParameterChanged -= ParameterManager_ParameterChanged;
+            vscom.ParameterManager.ParameterChanged += ParameterManager_ParameterChanged;
             DecideAvailableFirmwareSelections();
         }
 
@@ -276,6 +277,7 @@ namespace ObbeNor
         /// </summary>
         public override void Stop(StopMethod method)
         {
+            vscom.ParameterManager.ParameterChanged -= ParameterManager_ParameterChanged;
             if (method == StopMethod.Close)
             {
                 if (vscom != null)
@@ -357,7 +359,7 @@ namespace ObbeNor
                         Log.Info("Unknown manikin type. Exception=" + e.Message);
                         currentType = SimPadManikinType.NOT_DEFINED;
                     }
-                    currentManikinTypeString = Tools.GetDescription(currentType);
+                    CurrentManikinTypeString = Tools.GetDescription(currentType);
                     if (pairs.Length >= 4)
                     {
                         currentManikinSW = pairs[3];
@@ -496,7 +498,7 @@ namespace ObbeNor
                     selectedType = SimPadManikinType.SIM_JUNIOR;
                     break;
                 case "SimNewB":
-                    selectedType = SimPadManikinType.SIM_NEW_B;
+                    selectedType = SimPadManikinType.SIM_NEW_B_ADV;
                     break;
                 case "SimMom":
                     selectedType = SimPadManikinType.SIM_MOM;
@@ -533,6 +535,7 @@ namespace ObbeNor
 
             if (vscom != null)
                 vscom.Disconnect();
+            ProgrammingOngoing = false;
             IsReadyForNext = true;
         }
         #endregion

@@ -30,9 +30,9 @@ namespace ObbeNor
         {
 
             SetMessage(MessageEnum.Message, Localization.Translate("Getting the technical log file."));
-            // The work is queued on the UI dispatcher and runs after Start returns, so the step is
-            // already marked ready before the download has finished.
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            // The work runs on a pool thread, off the UI thread, so the step is already marked
+            // ready before the download has finished.
+            System.Threading.Tasks.Task.Run(new Action(() =>
             {
 
                 // A new GUID folder per run, so earlier downloads are never overwritten.
@@ -88,10 +88,8 @@ namespace ObbeNor
                     serial = device.Serial;
                 }
 
-                // The format "yyMMdd_HHss" has no minutes. Example: 14:07:09 and 14:52:09 on the
-                // same day give the same name. An empty serial from the device falls back to the
-                // one stored for the device.
-                string dstFilename = serial + "_" + DateTime.Now.ToString("yyMMdd_HHss") + "_" + Path.GetFileName(fileName);
+                // An empty serial from the device falls back to the one stored for the device.
+                string dstFilename = serial + "_" + DateTime.Now.ToString("yyMMdd_HHmmss") + "_" + Path.GetFileName(fileName);
 
                 // Because the folder was just created, a clash can only come from files written in
                 // this same run.

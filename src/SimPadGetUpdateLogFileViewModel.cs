@@ -75,8 +75,8 @@ namespace ObbeNor
                                   (device.IsPlusPlatform ? Constants.SimPadPlusUpgradeLogFileExtension : Constants.SimPadLogFilePostfix1);
                 string logFile2 = logFile + Constants.SimPadLogFilePostfix2;
 
-                string dstFilename1 = serial + "_" + DateTime.Now.ToString("yyMMdd_HHss") + "_" + logFile1;
-                string dstFilename2 = serial + "_" + DateTime.Now.ToString("yyMMdd_HHss") + "_" + logFile2;
+                string dstFilename1 = serial + "_" + DateTime.Now.ToString("yyMMdd_HHmmss") + "_" + logFile1;
+                string dstFilename2 = serial + "_" + DateTime.Now.ToString("yyMMdd_HHmmss") + "_" + logFile2;
                 if (File.Exists(dstFolder + "\\" + dstFilename1) || (!device.IsPlusPlatform && File.Exists(dstFolder + "\\" + dstFilename2)))
                 {
                     if (System.Windows.Forms.MessageBox.Show(string.Format(device.IsPlusPlatform ?

@@ -357,9 +357,9 @@ namespace ObbeNor
             // was chosen, since the next step keeps using the same upgrader.
             if ((method != StopMethod.Back)&&(this.UpgradeChoice != UpgradeChoiceEnum.UpgradeShockLink))
             {
-                ShockUpgrader.Stop();
-                ShockUpgrader.UnsubscribeVersionChanged(ShockLinkVersionChanged);
-                ShockUpgrader.UnsubscribeUpdateVersionChanged(ShockLinkUpdateVersionChanged);
+                ShockUpgrader?.Stop();
+                ShockUpgrader?.UnsubscribeVersionChanged(ShockLinkVersionChanged);
+                ShockUpgrader?.UnsubscribeUpdateVersionChanged(ShockLinkUpdateVersionChanged);
                 App.VSCom.Disconnect();
             }
             base.Stop(method);
@@ -529,6 +529,7 @@ namespace ObbeNor
                         this.NotifyPropertyChanged(() => InstallerVersion);
                         this.NotifyPropertyChanged(() => UpgradeText);
                         this.NotifyPropertyChanged(() => UpgradeFile);
+                        this.UpdateVersionText();
                     }
                     else
                     {

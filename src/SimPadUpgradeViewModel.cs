@@ -33,7 +33,7 @@ namespace ObbeNor
 		public override void Start(System.Threading.CancellationToken token)
 		{
 			SetMessage(MessageEnum.Message, Localization.Translate("Upgrading {0} device named: {1}", deviceTypeName, device.Name));
-			SetMessage(MessageEnum.DetailOnly, Localization.Translate("Device information: ", device.Description));
+			SetMessage(MessageEnum.DetailOnly, Localization.Translate("Device information: ") + device.Description);
 
 			String question = SpuFileHelper.IsUndefinedVersion(this.installerVersion)
 				? String.Format(Properties.Resources.AreYouSureNoVersionFormat, Path.GetFileName(this.upgradeFile), this.deviceTypeName)

@@ -180,7 +180,7 @@ namespace ObbeNor
                 }
 
                 // try to get a serial number from the last used update file
-                command = ssh.RunCommand("echo /data/SimPad_Update_*.dat");
+                command = ssh.RunCommand("ls -t /data/SimPad_Update_*.dat");
                 serialNumber = "";
                 Log.Info("Version {0} : {1} {2}", host, command.ExitStatus, command.Result);
                 if (command.ExitStatus == 0)
@@ -229,6 +229,7 @@ namespace ObbeNor
                 // byte count; Uploading2 rebuilds the SCP-style event from this.
                 sftpData = new ScpUploadEventArgs(Path.GetFileName(srcfile), new FileInfo(srcfile).Length, 0);
                 serverStatus = SimPadServerStatus.Error;
+                lastPercent = 0;
                 this.srcfile = srcfile;
                 this.dstfile = dstfile;
                 
@@ -268,6 +269,7 @@ namespace ObbeNor
                 {
                     Log.Info("Uploading {0} to {1} on host {2}", srcfile, dstfile, host);
                     serverStatus = SimPadServerStatus.Error;
+                    lastPercent = 0;
                     this.srcfile = srcfile;
                     this.dstfile = dstfile;
             
@@ -312,6 +314,7 @@ namespace ObbeNor
             {
                 Log.Info("Connecting to host {0} for download", host);
                 serverStatus = SimPadServerStatus.Error;
+                lastPercent = 0;
 
                 scp = CreateScpClient(platform, host);
                 scp.OperationTimeout = operationTimeout;
@@ -553,8 +556,7 @@ namespace ObbeNor
         }
 
         /// <summary>
-        /// Shared by upload and download progress and never reset, so a second transfer compares
-        /// against the last percentage of the previous one.
+        /// Shared by upload and download progress; each Upload and Download starts it at 0.
         /// </summary>
         private int lastPercent;
         /// <summary>

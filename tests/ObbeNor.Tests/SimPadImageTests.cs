@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using ObbeNor.SimPad.Download;
@@ -74,6 +75,43 @@ namespace ObbeNor.Tests
 				File.Delete(otherGroup);
 				File.Delete(copied);
 			}
+		}
+
+		[Fact]
+		public void DownloadWhoseCopyToTheUpdatesFolderFailsIsShownAsFailed()
+		{
+			// A folder in the place of the image makes the copy fail.
+			string blocked = Path.Combine(UpdatesFolder, "SimPadLinkBox_plus2_9.6.1.spu");
+			Directory.CreateDirectory(blocked);
+			try
+			{
+				using (var server = new LocalHttpServer())
+				{
+					server.Files["/image.spu"] = new byte[10];
+					server.ServeFeed(("plus2", "9.6.1", "image.spu"));
+					bool closed = false;
+
+					var model = new SimPadMissingImageViewmodel(ok => closed = true, false, true, SimPadPlatformType.PT_CAN_CPU_MODULE2);
+					model.StopTicker();
+
+					Assert.True(SpinWait.SpinUntil(() => model.IsDownloadFailed, TimeSpan.FromSeconds(30)), "the failed copy was not shown");
+					Assert.False(model.IsDownloading || closed);
+				}
+			}
+			finally
+			{
+				Directory.Delete(blocked);
+			}
+		}
+
+		[Fact]
+		public void UsbImageGroupComesFromTheFileNameNotFromItsFolder()
+		{
+			var model = new SimPadMissingImageViewmodel(ok => { }, true, true, SimPadPlatformType.PT_CAN_CPU_MODULE2);
+			model.StopTicker();
+			string image = Path.Combine(Path.GetTempPath(), "usb_stick", "SimPadLinkBox_plus2_9.4.1.22.spu");
+
+			Assert.Equal("plus2", typeof(SimPadMissingImageViewmodel).GetMethod("ExtractGroupTypeFromFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, new object[] { image }));
 		}
 
 		[Fact]

@@ -161,6 +161,16 @@ namespace ObbeNor.Tests
 				string expected = "Manikin=" + (int)SimPadManikinType.SIM_MOM + ",UpdateType=FORCE";
 				Assert.True(SpinWait.SpinUntil(() => unit.GetValue("ManikinUpdate") == expected, Timeout));
 				Assert.True(step.ProgrammingOngoing);
+				// The NewB choice offers the firmware of SIM_NEW_B_ADV, so that is the type asked for.
+				step.SelectSimulatorCommand.Execute("SimNewB");
+				step.StartForceUpgradeSimulatorCommand.Execute(null);
+				expected = "Manikin=" + (int)SimPadManikinType.SIM_NEW_B_ADV + ",UpdateType=FORCE";
+				Assert.True(SpinWait.SpinUntil(() => unit.GetValue("ManikinUpdate") == expected, Timeout));
+
+				Run(step, "ProgrammingProgressFinished", 99);
+
+				Assert.False(step.ProgrammingOngoing);
+				Assert.True(step.IsReadyForNext);
 			}
 		}
 

@@ -59,11 +59,28 @@ namespace ObbeNor.Tests
 		}
 
 		[Fact]
-		public void GetSerialReadsNvramOrElseTheProductData()
+		public void GetSerialReadsNvramOrElseTheProductDataOrElseTheLastUpdateFile()
 		{
 			Assert.Equal("SP-20431", new SimPadUploader(SimPadPlatformType.PT_LINKBOX_PLUS, Host, Timeout).GetSerial(SimPadPlatformType.PT_LINKBOX_PLUS));
 			// The classic unit's nvram holds no serial, so vs2-vpd gives it.
-			Assert.Equal("VS2-10071", new SimPadUploader(SimPadPlatformType.PT_SIMPAD, Host, Timeout).GetSerial(SimPadPlatformType.PT_SIMPAD));
+			var classic = new SimPadUploader(SimPadPlatformType.PT_SIMPAD, Host, Timeout);
+			Assert.Equal("VS2-10071", classic.GetSerial(SimPadPlatformType.PT_SIMPAD));
+
+			// Without vs2-vpd the newest of the unit's two update files names the serial.
+			const string productData = "/var/lib/vitalsim2/system/vs2-vpd";
+			const string newer = "/data/SimPad_Update_VS2-20077.dat";
+			File.Move(productData, productData + ".hidden");
+			try
+			{
+				File.WriteAllText(newer, "update log");
+				File.SetLastWriteTimeUtc(newer, DateTime.UtcNow.AddMinutes(1));
+				Assert.Equal("VS2-20077", classic.GetSerial(SimPadPlatformType.PT_SIMPAD));
+			}
+			finally
+			{
+				File.Move(productData + ".hidden", productData);
+				File.Delete(newer);
+			}
 		}
 
 		[Fact]

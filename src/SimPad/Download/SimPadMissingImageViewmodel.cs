@@ -232,9 +232,9 @@ namespace ObbeNor.SimPad.Download
                         dwn.DownloadError += Downloader_DownloadError;
                         dwn.ProgressChanged += Downloader_ProgressChanged;
                         DownloadInfo info = dwn.GetDownloadInfo(new Uri(data.url), target, Version.Parse(data.version));
-                        _downloaders.Add(new ClassTuple<DownloadInfo, Downloader>(info, dwn));
                         lock (_downloaders)
                         {
+                            _downloaders.Add(new ClassTuple<DownloadInfo, Downloader>(info, dwn));
                             foreach (ClassTuple<DownloadInfo, Downloader> kvp in _downloaders)
                             {
                                 DownloadInfo dwt = kvp.Item1;
@@ -272,11 +272,17 @@ namespace ObbeNor.SimPad.Download
         {
             Log.Info($"GetAvailableDownloadVersion");
             string updateURL = GetUpdateURL();
-            WebClient wc = new WebClient();
-            string xml = wc.DownloadString(updateURL);
+            string xml;
+            using (WebClient wc = new WebClient())
+            {
+                xml = wc.DownloadString(updateURL);
+            }
             DataContractJsonSerializer js = new DataContractJsonSerializer(typeof(SimPadUpdatesData));
-            MemoryStream mem = new MemoryStream(Encoding.UTF8.GetBytes(xml));
-            SimPadUpdatesData data = js.ReadObject(mem) as SimPadUpdatesData;
+            SimPadUpdatesData data;
+            using (MemoryStream mem = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
+            {
+                data = js.ReadObject(mem) as SimPadUpdatesData;
+            }
             foreach (SimPadUpdateData info in data.updates)
             {
                 if (typeGroup != info.simpadtype)
@@ -444,6 +450,8 @@ namespace ObbeNor.SimPad.Download
             catch (Exception ex)
             {
                 Log.Error(ex, "Error installing files");
+                IsDownloading = false;
+                IsDownloadFailed = true;
             }
         }
         private void CleanupImageFolder(string folder, IEnumerable<string> copiedFiles)
@@ -463,13 +471,16 @@ namespace ObbeNor.SimPad.Download
         }
         public void StopDownload()
         {
-            if (_downloaders != null && _downloaders.Count > 0)
+            lock (_downloaders)
             {
-                foreach (ClassTuple<DownloadInfo, Downloader> ds in _downloaders)
+                if (_downloaders != null && _downloaders.Count > 0)
                 {
-                    ds.Item2.Close();
+                    foreach (ClassTuple<DownloadInfo, Downloader> ds in _downloaders)
+                    {
+                        ds.Item2.Close();
+                    }
+                    _downloaders.Clear();
                 }
-                _downloaders.Clear();
             }
         }
 
@@ -505,11 +516,11 @@ namespace ObbeNor.SimPad.Download
 
                         foreach (FileInfo fi in fis)
                         {
-                            foundUSB = true;
                             if (ExtractGroupTypeFromFile(fi.FullName) != Constants.GetPlatformGroup(this.platform))
                             {
                                 continue;
                             }
+                            foundUSB = true;
                             Version check = SpuFileHelper.ExtractSPUVersion(fi.FullName);
                             if (check > bestImage)
                             {
@@ -532,7 +543,7 @@ namespace ObbeNor.SimPad.Download
         private string ExtractGroupTypeFromFile(string file)
         {
             Regex reg = new Regex("_([A-Za-z0-9]*)", RegexOptions.None, TimeSpan.FromSeconds(1));
-            var matchGroup = reg.Match(file);
+            var matchGroup = reg.Match(Path.GetFileName(file));
             if (matchGroup.Success)
             {
                 return matchGroup.Groups[1].Value;
