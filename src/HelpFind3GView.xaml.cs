@@ -18,21 +18,21 @@ namespace ObbeNor
         }
 
         /// <summary>
-        /// Hooks the parent window's KeyDown on each Loaded, so reloading the control adds another
-        /// handler.
+        /// Hooks the parent window's KeyDown on each Loaded, once: the handler of an earlier Loaded
+        /// is taken off first.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            Window.GetWindow(this).KeyDown -= UserControl_PreviewKeyDown;
             Window.GetWindow(this).KeyDown += UserControl_PreviewKeyDown;
         }
 
         /// <summary>
-        /// Toggles admin mode on any key press while F12's toggle state is set, not only on F12
-        /// itself. Each press flips the mode again.
+        /// Toggles admin mode on a press of F12 that sets F12's toggle state.
         /// </summary>
         private void UserControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if ((Keyboard.GetKeyStates(Key.F12) & KeyStates.Toggled) > 0)
+            if (e.Key == Key.F12 && (Keyboard.GetKeyStates(Key.F12) & KeyStates.Toggled) > 0)
             {
                 if (this.DataContext != null && this.DataContext is HelpFind3GViewModel)
                 {

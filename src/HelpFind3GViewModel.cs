@@ -169,6 +169,7 @@ namespace ObbeNor
                     try
                     {
                         this.IsMissingMDNS = false;
+                        this.IsDiskSpaceLow = false;
                         IsReadyForNext = false;
                         ButtonItems.Clear();
                         HiddenButtonItems.Clear();
@@ -321,6 +322,7 @@ namespace ObbeNor
                                                         },
                                                         null),
                                                         requireAdminMode: true));
+                                                UpdateButtonLists();
 
                                                 this.NotifyPropertyChanged("ButtonItems");
 
@@ -362,6 +364,7 @@ namespace ObbeNor
                                                         },
                                                         null),
                                                         requireAdminMode:true));
+                                                UpdateButtonLists();
                                                 this.NotifyPropertyChanged("HiddenButtonItems");
                                             }
                                             catch (Exception ex)
@@ -390,7 +393,11 @@ namespace ObbeNor
                                 Lleap.Common.Logger.Log.Error(ex.ToString());
                                 this.NotifyPropertyChanged("ButtonItems");
                             }
-                            this.Contacting = false;
+                            finally
+                            {
+                                // Also when Stop aborts the thread.
+                                this.Contacting = false;
+                            }
 
                         });
 
@@ -438,7 +445,7 @@ namespace ObbeNor
                                 {
                                     foreach (string kvp in line.Split(','))
                                     {
-                                        string[] kvpArray = kvp.Replace("\"", "").Split(':');
+                                        string[] kvpArray = kvp.Replace("\"", "").Split(new[] { ':' }, 2);
                                         if (kvpArray.Length > 1)
                                         {
                                             string spaces = "";

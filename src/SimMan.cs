@@ -43,7 +43,7 @@ namespace ObbeNor
         /// <summary>
         /// This name is used to identify this channel to the .Net framework; randomize it to avoid multiple concurrent connections using same channel name
         /// </summary>
-        private static readonly string ChannelName = "tcp" + System.DateTime.Now.Ticks.ToString();
+        private readonly string ChannelName = "tcp" + Guid.NewGuid().ToString("N");
 
         public SimMan(IPAddress serverIP, string hostname)
         {
@@ -113,7 +113,7 @@ namespace ObbeNor
 
             try
             {
-                client.GetSOMImageVersion();
+                Task.Run(() => client.GetSOMImageVersion()).Wait();
             }
             catch (Exception ex)
             {
@@ -371,8 +371,7 @@ namespace ObbeNor
         }
 
         /// <summary>
-        /// The name is inserted unescaped into the XML, so characters like &lt; or &amp; change the
-        /// document.
+        /// The name is escaped for the XML, so characters like &lt; or &amp; stay part of the name.
         /// </summary>
         public async Task<bool> SetManikinName(string manikinName)
         {
@@ -381,7 +380,7 @@ namespace ObbeNor
                 string simmanProfile = string.Format("<?xml version=\"1.0\"?>" +
                                             "<ComputerConfiguration>" +
                                                 "<ComputerName>{0}</ComputerName>" +
-                                            "</ComputerConfiguration>", manikinName);
+                                            "</ComputerConfiguration>", System.Security.SecurityElement.Escape(manikinName));
 
                 Log.Info("Applying profile '{0}'", simmanProfile);
                 await client.SetNetworkConfiguration(simmanProfile);
@@ -431,18 +430,22 @@ namespace ObbeNor
         private const int RunScriptTimeout = 18000;
         private async Task<bool> RunScript(string script)
         {
-            // Never filled from the call, so the logged Result and Error stay at their defaults.
+            // Stays empty when the call fails.
             var result = new RunScriptResponseDto();
             try
             {
-                await client.RunScript(script, RunScriptTimeout);
+                result = await client.RunScript(script, RunScriptTimeout);
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Running the script on the simulator failed");
+                return false;
+            }
+            finally
             {
                 Log.Info("Result = {0}", result.Result);
                 Log.Info("Error = {0}", result.Error);
-                return false;
             }
         }
 

@@ -215,6 +215,11 @@ namespace ObbeNor.RemoteAccess
                     try
                     {
                         Version manikinVersion;
+                        // Stop clears the SimMan, and the command can still run after that.
+                        if (this._simman == null)
+                        {
+                            this._simman = new SimMan(_ip, Name);
+                        }
                         // The version is fetched again here rather than using ManikinLleapVersion,
                         // so the chosen path matches the manikin as it is now; an unparsable
                         // version uses the legacy path.
@@ -288,20 +293,29 @@ namespace ObbeNor.RemoteAccess
                         return;
                     }
                     SetWindowEnablement(false);
-                    bool? result = await this.serviceUserApiClient.SetServiceUserStatusAsync(!IsServiceUserActive.Value);
-                    if (!result.HasValue || !result.Value)
+                    try
+                    {
+                        bool? result = await this.serviceUserApiClient.SetServiceUserStatusAsync(!IsServiceUserActive.Value);
+                        if (!result.HasValue || !result.Value)
+                        {
+                            this.ErrorText = Properties.Resources.ServiceAccountStateCouldNotBeChanged;
+                        }
+                        else if (result.Value)
+                        {
+                            MessageBox.Show(Properties.Resources.ServiceUserStateSuccessfullyChanged, Properties.Resources.Information_Title, MessageBoxButton.OK, MessageBoxImage.Information);
+                        }
+
+                        await this.RefreshServiceUserStatusAsync();
+                    }
+                    catch (Exception ex)
                     {
                         this.ErrorText = Properties.Resources.ServiceAccountStateCouldNotBeChanged;
+                        Log.Error(ex, "Error when trying to change the service account state");
                     }
-                    else if (result.Value)
+                    finally
                     {
-                        MessageBox.Show(Properties.Resources.ServiceUserStateSuccessfullyChanged, Properties.Resources.Information_Title, MessageBoxButton.OK, MessageBoxImage.Information);
+                        SetWindowEnablement();
                     }
-                    
-                    await this.RefreshServiceUserStatusAsync();
-                    // This has no finally block, so an exception from the API call leaves the
-                    // window disabled.
-                    SetWindowEnablement();
                 });
             }
         }

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using System.Runtime.Remoting;
 using System.Threading.Tasks;
 using ObbeNor;
@@ -70,6 +71,19 @@ namespace ObbeNor.Tests
 			Assert.Equal(simulator.OSImage, await simMan.GetOSInformation());
 			Assert.True(await simMan.SetRemoteAccess("Remote-Pass1"));
 			Assert.Equal("Remote-Pass1", simulator.RemoteAccessPassword);
+		}
+
+		[Fact]
+		public async Task ScriptRunLogsTheSimulatorsAnswer()
+		{
+			SimMan simMan = Connect(http: true, remoting: false);
+			int logged = StringsAndLoggingTests.ReadLog().Length;
+
+			// BrowseAndApplyScript, which names WPF types, hands the chosen script on to RunScript.
+			Assert.True(await (Task<bool>)typeof(SimMan).GetMethod("RunScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(simMan, new object[] { "echo ready" }));
+
+			Assert.Equal("echo ready", simulator.LastScript);
+			Assert.Contains("Error = The stand-in simulator does not run scripts.", StringsAndLoggingTests.ReadLog().Substring(logged));
 		}
 
 		[Fact]

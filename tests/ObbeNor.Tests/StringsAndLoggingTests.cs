@@ -16,11 +16,18 @@ namespace ObbeNor.Tests
 			Log.Error("Test {0}", marker);
 
 			Assert.True(Tools.IsError);
+			Assert.Contains("[ERR] Test " + marker, ReadLog());
+		}
+
+		/// <summary>
+		/// The program's log file as it stands, while the program still writes it.
+		/// </summary>
+		internal static string ReadLog()
+		{
 			using (var stream = new FileStream(Log.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			using (var reader = new StreamReader(stream))
 			{
-				string text = reader.ReadToEnd();
-				Assert.Contains("[ERR] Test " + marker, text);
+				return reader.ReadToEnd();
 			}
 		}
 	}
