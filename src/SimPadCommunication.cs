@@ -80,6 +80,7 @@ namespace ObbeNor
                     mVSCom.ParameterManager.ParameterChanged -= SimPad_ParameterChanged;
                     mVSCom.ParameterManager.Remove(VSParameterEnum.ShockLinkVersion);
                     mVSCom.ParameterManager.Remove(VSParameterEnum.ShockLinkFirmwareUpdateVersion);
+                    mVSCom.ParameterManager.Remove(VSParameterEnum.ManikinUpdateProgress);
                 }
             }
             catch (Exception ex)

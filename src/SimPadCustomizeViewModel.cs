@@ -109,8 +109,9 @@ namespace ObbeNor
 				{
 					PatientAgeDouble = originalPatientAgeDouble = Convert.ToDouble(ageString, CultureInfo.InvariantCulture);
 					// The original and current values are reset together, so a value pushed by the
-					// server never counts as a pending change.
-					AgeGroupIndex = originalAgeGroupIndex = PatientAgeDouble >= 65.0 ? 1 : 0;
+					// server never counts as a pending change. Below 12 years the group is -1, as in
+					// the constructor.
+					AgeGroupIndex = originalAgeGroupIndex = AgeGenderChangeable ? (PatientAgeDouble >= 65.0 ? 1 : 0) : -1;
 				}
 				catch(Exception)
 				{}
@@ -407,6 +408,8 @@ namespace ObbeNor
 		{
 			CanGoBack = true;
 			IsReadyForNext = true;
+			vscom.ParameterManager.ParameterChanged -= ParameterManager_ParameterChanged;
+			vscom.ParameterManager.ParameterChanged += ParameterManager_ParameterChanged;
 		}
 
 		/// <summary>
@@ -414,6 +417,7 @@ namespace ObbeNor
 		/// </summary>
 		public override void Stop(StopMethod stopMethod)
 		{
+			vscom.ParameterManager.ParameterChanged -= ParameterManager_ParameterChanged;
 			if(stopMethod != StopMethod.Back)
 			{
 				// This just means we go forwards back to the list of devices

@@ -446,12 +446,13 @@ namespace ObbeNor
 
 		public static Version GetVersion(string version)
 		{
-			// A version like 9.4.0.116-32 is split up as version .../32
+			// A version like 7.3.2-41 becomes 7.3.2.41. A four-part version like 9.4.0.116-32 has
+			// no room for the number after the dash, so it is read as 9.4.0.116.
 			if (version.Contains("-"))
 			{
 				string lvl = version.Substring(version.IndexOf("-") + 1);
 				int tmp = 0;
-				if (int.TryParse(lvl, out tmp))
+				if (int.TryParse(lvl, out tmp) && version.Substring(0, version.IndexOf("-")).Split('.').Length < 4)
 				{
 					version = version.Replace("-", ".");
 				}
@@ -478,7 +479,7 @@ namespace ObbeNor
 			SetMessage(MessageEnum.Message, Localization.Translate("Retrieving information from {0}", deviceTypeName));
 
 			// Locate installer version
-			SetMessage(MessageEnum.DetailOnly, Localization.Translate("Device information: ", device.Description));
+			SetMessage(MessageEnum.DetailOnly, Localization.Translate("Device information: ") + device.Description);
 
 			Version installerVersion;
 			string upgradeFileName;

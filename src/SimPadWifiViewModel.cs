@@ -213,8 +213,10 @@ namespace ObbeNor
         void Scan()
         {
             // The scan runs on the UI dispatcher because Networks is bound to the view and is
-            // changed here. The scanning timer calls this from a thread-pool thread.
-            Application.Current.Dispatcher.Invoke(() =>
+            // changed here. The scanning timer calls this from a thread-pool thread while it
+            // holds the timer's lock, so the scan is queued and not waited for: Stop takes that
+            // lock on the UI thread.
+            Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 try
                 {
@@ -459,8 +461,9 @@ namespace ObbeNor
             {
                 lock (scanningTimer)
                 {
-                    // The timer is stopped while scanning so that a slow scan cannot overlap the
-                    // next tick. It is restarted only after the whole pass succeeds.
+                    // The timer is stopped while the scan is queued and the interfaces are asked
+                    // to scan, so that a slow pass cannot overlap the next tick. It is restarted
+                    // only after the whole pass succeeds.
                     scanningTimer.Stop();
                     Scan();
                     var client = GetWlanClient();

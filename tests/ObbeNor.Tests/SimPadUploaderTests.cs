@@ -56,6 +56,8 @@ namespace ObbeNor.Tests
 		{
 			Assert.Equal(new Version(7, 3, 2, 41), SimPadUploader.GetVersion(SimPadPlatformType.PT_LINKBOX, Host));
 			Assert.Equal(new Version(9, 4, 1, 116), SimPadUploader.GetVersion(SimPadPlatformType.PT_SIMPAD_PLUS, Host));
+			// A number after the dash of a four-part version has no place left and is dropped.
+			Assert.Equal(new Version(9, 4, 0, 116), SimPadViewModel.GetVersion("9.4.0.116-32"));
 		}
 
 		[Fact]
