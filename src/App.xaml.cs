@@ -98,8 +98,7 @@ namespace ObbeNor
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            // Any startup failure is logged and reported, but not rethrown, so the app may keep
-            // running with no window.
+            // Any startup failure is logged and reported, not rethrown, and ends the app.
             try
             {
                 base.OnStartup(e);
@@ -173,8 +172,10 @@ namespace ObbeNor
                 Log.Error(ex, "Error in OnStartup");
 
                 // Waits at most WebRequestTimeoutMs so a slow event hub cannot hang the handler.
+                // Without timeouts, when reading them failed, it is not waited for.
                 LleapEventHubHandlerService.Instance().SendGenericLogEventAsync(LogLevel.Error, "Error in OnStartup", ex)
-                    .Wait(_timeouts.WebRequestTimeoutMs);
+                    .Wait(_timeouts?.WebRequestTimeoutMs ?? 0);
+                Shutdown();
             }
         }
 
@@ -182,7 +183,7 @@ namespace ObbeNor
         {
             // Blocks exit at most WebRequestTimeoutMs so the session-end event has a chance to
             // send.
-            LleapEventHubHandlerService.Instance().SendApplicationSessionEndEventAsync().Wait(_timeouts.WebRequestTimeoutMs);
+            LleapEventHubHandlerService.Instance().SendApplicationSessionEndEventAsync().Wait(_timeouts?.WebRequestTimeoutMs ?? 0);
             base.OnExit(e);
         }
 

@@ -21,7 +21,10 @@ namespace ObbeNor
                 string result = "0.0.0.0";
                 try
                 {
-                    result = RegistryAccessor.LocalMachine.OpenSubKey(@"SOFTWARE\Zalrevel Medical\ObbeNor", false).GetValue("Version", null) as string;
+                    using (var key = RegistryAccessor.LocalMachine.OpenSubKey(@"SOFTWARE\Zalrevel Medical\ObbeNor", false))
+                    {
+                        result = key.GetValue("Version", null) as string;
+                    }
                 }
                 catch { }
 

@@ -17,8 +17,8 @@ namespace ObbeNor
     static extern bool SetClipboardData(uint uFormat, IntPtr data);
 
     /// <summary>
-    /// Returns false only when the clipboard cannot be opened; the result of SetClipboardData is
-    /// not checked.
+    /// Returns false when the clipboard cannot be opened or does not take the text; the text's
+    /// memory is then freed.
     /// </summary>
     public static bool CopyTextToClipboard(string text)
     {
@@ -29,9 +29,13 @@ namespace ObbeNor
 
       // Copies the string into global memory as UTF-16, which the CF_UNICODETEXT format expects.
       IntPtr hGlobal = Marshal.StringToHGlobalUni(text);
-      SetClipboardData(CF_UNICODETEXT, hGlobal);
+      bool copied = SetClipboardData(CF_UNICODETEXT, hGlobal);
+      if (!copied)
+      {
+        Marshal.FreeHGlobal(hGlobal);
+      }
       CloseClipboard();
-      return true;
+      return copied;
     }
   }
 }

@@ -51,8 +51,8 @@ namespace ObbeNor
                   ipAddressString = ipAddressString + ":" + value.Item2.Port;
                 Log.Info("Found simulator with LLEAPSimulatorUpdateService at " + ipAddressString);
               }
-              if (ipAddressString.Contains(":"))
-                ipAddressString = ipAddressString.Substring(0, ipAddressString.IndexOf(":"));
+              if (value != null && value.Item2 != null)
+                ipAddressString = ipAddressString.Substring(0, ipAddressString.LastIndexOf(":"));
               ClipboardNative.CopyTextToClipboard(ipAddressString);
             }
           }

@@ -58,15 +58,14 @@ namespace ObbeNor
     #endregion
 
     /// <summary>
-    /// Static counter that gives each sender its own local port, starting at 16000; the increment
-    /// is not atomic.
+    /// Static counter that gives each sender its own local port, starting at 16000.
     /// </summary>
     private static int port = 16000;
 
     private void BroadCastSender()
     {
       BroadCaster broadCaster = null;
-      int localPort = port++;
+      int localPort = Interlocked.Increment(ref port) - 1;
       try
       {
         broadCaster = new BroadCaster(addressToSearch, localPort);

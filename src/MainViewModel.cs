@@ -35,7 +35,8 @@ namespace ObbeNor
 		{
 			Log.Info(AboutViewModel.GetFullDescription());
 
-			// Each Start, including a retry, adds this handler again. It is never removed.
+			// A retry calls Start again; the handler is taken off first so it is added once.
+			BackgroundThread.Instance.PropertyChanged -= BackgroundThread_PropertyChanged;
 			BackgroundThread.Instance.PropertyChanged += BackgroundThread_PropertyChanged;
 
 			backSteps.Clear();

@@ -41,8 +41,12 @@ namespace ObbeNor
 			if (Tools.IsRunning(new List<String>{ "ManikinUpdateClient", "SimBMUpdate", "ZalrevelNetConf", "PatientMonitorApplication", "InstructorApplication"}, out var processes))
 			{
 				// Reading MainModule of another process can throw, for example without enough
-				// access rights.
-				var names = string.Join("\n", processes.ConvertAll<String>(p => FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription));
+				// access rights; the process name is shown then.
+				var names = string.Join("\n", processes.ConvertAll<String>(p =>
+				{
+					try { return FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription; }
+					catch (Exception) { return p.ProcessName; }
+				}));
 
 				string msg;
 				if (processes.Count > 1)

@@ -218,7 +218,15 @@ namespace ObbeNor
 			foreach (int pid in pids)
 			{
 				Log.Info("KillProcesses: {0}", pid);
-				Process process = Process.GetProcessById(pid);
+				Process process = null;
+				try
+				{
+					process = Process.GetProcessById(pid);
+				}
+				catch (ArgumentException)
+				{
+					// The process has exited since it was listed.
+				}
 				// This exits the whole loop and reports success, so the remaining ids are not
 				// killed.
 				if (process == null)
@@ -226,7 +234,14 @@ namespace ObbeNor
 					Log.Info("Unable to get the process to kill");
 					return true;
 				}
-				process.Kill();
+				try
+				{
+					process.Kill();
+				}
+				catch (Exception) when (process.HasExited)
+				{
+					// It exited between the lookup and the kill; the wait below sees that.
+				}
 				// Waits up to ten seconds per process; a timeout is logged and makes the result
 				// false, but the loop goes on.
 				if (!process.WaitForExit(10 * 1000))

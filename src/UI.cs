@@ -125,9 +125,15 @@ namespace ObbeNor
     private void ConfigurationGuide()
     {
       string doc = "manikinUpdateHelp";
-      // Throws if the registry key or its Path value is absent, because OpenSubKey then returns
-      // null and GetValue returns the null default.
-      string exe = Path.Combine(Lleap.Common.Abstractions.RegistryAccessor.LocalMachine.OpenSubKey(@"Software\Zalrevel Medical\Zalrevel DOcumentation Viewer", false).GetValue("Path", null).ToString(),
+      // Without the documentation viewer its registry key or Path value is absent, and there is
+      // nothing to open.
+      var folder = Lleap.Common.Abstractions.RegistryAccessor.LocalMachine.OpenSubKey(@"Software\Zalrevel Medical\Zalrevel DOcumentation Viewer", false)?.GetValue("Path", null);
+      if (folder == null)
+      {
+        Log.Info("The documentation viewer is not installed");
+        return;
+      }
+      string exe = Path.Combine(folder.ToString(),
                                 "DocumentationViewer.exe");
       var args = "doc=" + doc;
       var procStartInfo = new ProcessStartInfo

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using ObbeNor;
 using Xunit;
@@ -17,6 +19,19 @@ namespace ObbeNor.Tests
 
 			Assert.True(Tools.IsError);
 			Assert.Contains("[ERR] Test " + marker, ReadLog());
+		}
+
+		[Fact]
+		public void KillProcessesPassesOverAProcessThatHasAlreadyExited()
+		{
+			int pid;
+			using (var process = Process.Start("true"))
+			{
+				process.WaitForExit();
+				pid = process.Id;
+			}
+
+			Assert.True(Tools.KillProcesses(new List<int> { pid }));
 		}
 
 		/// <summary>
