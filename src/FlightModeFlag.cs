@@ -3,7 +3,7 @@ namespace ObbeNor
     /// <summary>
     /// Enabled is 0, so a zero or default value reads as flight mode on rather than unknown.
     /// </summary>
-    enum FligtModeFlag
+    enum FlightModeFlag
     {
         FLIGHT_MODE_ENABLED = 0, // Flight mode is enabled.
         FLIGHT_MODE_DISABLED = 2, // Flight mode is disabled.
