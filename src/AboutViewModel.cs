@@ -60,7 +60,7 @@ namespace ObbeNor
             descriptionList.Add("Program Description: " + description);
             descriptionList.Add("Program Build Date: " + buildDate);
 
-            return String.Join(Environment.NewLine, descriptionList.ToArray());
+            return String.Join(Environment.NewLine, descriptionList);
         }
 
         /// <summary>

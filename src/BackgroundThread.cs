@@ -59,7 +59,7 @@ namespace ObbeNor
       cancellationTokenSource.Cancel();
     }
 
-    void RunOnUIThead(Action<bool, Exception> action, bool canceled, Exception ex)
+    void RunOnUIThread(Action<bool, Exception> action, bool canceled, Exception ex)
     {
       if (System.Windows.Application.Current != null && action != null)
         System.Windows.Application.Current.Dispatcher.Invoke(action, canceled, ex);
@@ -114,7 +114,7 @@ namespace ObbeNor
           {
             // Done runs even after cancellation or failure, receiving both the canceled flag and
             // the exception.
-            RunOnUIThead(workerItem.Done, canceled, ex);
+            RunOnUIThread(workerItem.Done, canceled, ex);
           }
         }
         catch (Exception done)

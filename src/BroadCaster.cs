@@ -14,8 +14,8 @@ namespace ObbeNor
     private IPAddress m_LocalIP;
     private int m_LocalPort;
 
-    public IPAddress getIP { get { return m_LocalIP; } }
-    public int getPort { get { return m_LocalPort; } }
+    public IPAddress LocalIP { get { return m_LocalIP; } }
+    public int LocalPort { get { return m_LocalPort; } }
 
     // Sends broadcasts from the given local address and port to the broadcast port
     public BroadCaster(IPAddress localAddress, int port)
@@ -33,9 +33,9 @@ namespace ObbeNor
       m_UdpClient.EnableBroadcast = true;
     }
     
-    public void Send(byte[] BroadcastMessage)
+    public void Send(byte[] broadcastMessage)
     {
-      m_UdpClient.Send(BroadcastMessage, BroadcastMessage.Length, m_IPEndPoint);
+      m_UdpClient.Send(broadcastMessage, broadcastMessage.Length, m_IPEndPoint);
     }
 
     public void Close()

@@ -32,7 +32,7 @@ namespace ObbeNor
             return "simpad";
         }
 
-        public static string GetDecryptedRsaKey(SimPadPlatformType platform)
+        public static string GetEncryptedRsaKey(SimPadPlatformType platform)
         {
             switch (platform) { 
                 case SimPadPlatformType.PT_SIMPAD_PLUS:
@@ -49,13 +49,10 @@ namespace ObbeNor
 
         static Constants()
         {
-            string encryptedKey = Constants.sshKeyPublicOpensshEncrypted;
-            string encryptedKeUsingSHA256 = Constants.sshKeyPublicOpensshPlusEncrypted;
-
-            string decryptedKey = encryptedKey.Decrypt();
-            string decryptedKeyPlus = encryptedKeUsingSHA256.Decrypt();
+            string decryptedKey = Constants.sshKeyPublicOpensshEncrypted.Decrypt();
+            string decryptedKeyPlus = Constants.sshKeyPublicOpensshPlusEncrypted.Decrypt();
             
-            privateKey = new PrivateKeyFile(new System.IO.MemoryStream(Encoding.UTF8.GetBytes(decryptedKey)));
+            privateKey = new PrivateKeyFile(new MemoryStream(Encoding.UTF8.GetBytes(decryptedKey)));
             privateKeyPlus = new PrivateKeyFile(new MemoryStream(Encoding.UTF8.GetBytes(decryptedKeyPlus)));
 
             RsaSha256Util.ConvertToKeyWithSha256Signature(privateKeyPlus);
@@ -67,14 +64,14 @@ namespace ObbeNor
             byte[] key = { 1, 2, 3, 4, 5, 6, 7, 8 };
             byte[] iv = { 8, 7, 6, 5, 4, 3, 2, 1 };
 
-            var tmp = DES.Create();
+            var des = DES.Create();
 
             // Create a decryptor to perform the stream transform.
-            ICryptoTransform desdecrypt = tmp.CreateDecryptor(key, iv);
+            ICryptoTransform desdecrypt = des.CreateDecryptor(key, iv);
 
-            var byteArr = Convert.FromBase64String(encryptedText);
-            byte[] outputBuffer2 = desdecrypt.TransformFinalBlock(byteArr, 0, byteArr.Count());
-            return Encoding.Unicode.GetString(outputBuffer2);
+            var encrypted = Convert.FromBase64String(encryptedText);
+            byte[] decrypted = desdecrypt.TransformFinalBlock(encrypted, 0, encrypted.Length);
+            return Encoding.Unicode.GetString(decrypted);
         }
         public static PrivateKeyFile GetRsaKey(SimPadPlatformType platform)
         {

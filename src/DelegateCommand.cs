@@ -31,12 +31,12 @@ namespace ObbeNor
 
             // Raises CanExecuteChanged from inside CanExecute when the result flips, so the UI
             // re-queries on the next cycle.
-            bool tmp = canExecute(parameter);
+            bool result = canExecute(parameter);
 
             // The cache starts false, so the first true result also raises the event.
-            if (canExecuteCache != tmp)
+            if (canExecuteCache != result)
             {
-                canExecuteCache = tmp;
+                canExecuteCache = result;
                 if (CanExecuteChanged != null)
                 {
                     CanExecuteChanged(this, new EventArgs());

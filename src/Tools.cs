@@ -114,24 +114,24 @@ namespace ObbeNor
 		}
 
 
-		public static List<Enum> GetNames(Type enumType)
+		public static List<Enum> GetValues(Type enumType)
 		{
-			var l = new List<Enum>();
+			var values = new List<Enum>();
 			// Public static fields of an enum type are exactly its members, in declaration order.
-			var e = enumType.GetFields(BindingFlags.Static | BindingFlags.Public);
-			foreach (FieldInfo info in e)
-				l.Add((Enum)Enum.Parse(enumType, info.Name, true));
-			return l;
+			var fields = enumType.GetFields(BindingFlags.Static | BindingFlags.Public);
+			foreach (FieldInfo info in fields)
+				values.Add((Enum)Enum.Parse(enumType, info.Name, true));
+			return values;
 		}
 
-		public static List<T> GetNames<T>()
+		public static List<T> GetValues<T>()
 		{
 			Type enumType = typeof(T);
-			var l = new List<T>();
-			var e = enumType.GetFields(BindingFlags.Static | BindingFlags.Public);
-			foreach (FieldInfo info in e)
-				l.Add((T)Enum.Parse(enumType, info.Name, true));
-			return l;
+			var values = new List<T>();
+			var fields = enumType.GetFields(BindingFlags.Static | BindingFlags.Public);
+			foreach (FieldInfo info in fields)
+				values.Add((T)Enum.Parse(enumType, info.Name, true));
+			return values;
 		}
 
 		/// <summary>

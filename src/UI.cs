@@ -16,10 +16,10 @@ namespace ObbeNor
     {
       // The singleton keeps a reference to this instance through this handler, so a UI is not
       // collected while the background thread lives.
-      BackgroundThread.Instance.PropertyChanged += Instance_PropertyChanged;
+      BackgroundThread.Instance.PropertyChanged += BackgroundThread_PropertyChanged;
     }
 
-    private void Instance_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    private void BackgroundThread_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       // Only the IsRunning change is forwarded, recast as its negation so bindings can enable
       // controls while idle.
