@@ -15,10 +15,10 @@ namespace ObbeNor
     public sealed class DiscIsoContainerReader : IContainerReader
     {
         // VFS root used by DiscUtils for string paths
-        private static readonly string VfsRoot = new string('\\', 1);
+        private static readonly string VfsRoot = "\\";
 
         // External/Unix path used by IContainerReader
-        private static readonly string ExtRoot = new string('/', 1);
+        private static readonly string ExtRoot = "/";
 
         // Separators
         private const char VfsSep = '\\'; // backslash for DiscUtils API

@@ -43,12 +43,12 @@ namespace ObbeNor
 
         public void SubscribeUpdateVersionChanged(Action<string> handler)
         {
-            communication.OnSPUUpdateAvaialbleInSimPad += handler;
+            communication.OnSPUUpdateAvailableInSimPad += handler;
         }
 
         public void UnsubscribeUpdateVersionChanged(Action<string> handler)
         {
-            communication.OnSPUUpdateAvaialbleInSimPad -= handler;
+            communication.OnSPUUpdateAvailableInSimPad -= handler;
         }
 
         public void SubscribeProgressChanged(Action<int> handler)

@@ -7,7 +7,7 @@ namespace ObbeNor
     class SimPadCommunication
     {
         public event Action<string> OnSPUVersionDetected;
-        public event Action<string> OnSPUUpdateAvaialbleInSimPad; //update file name is passed
+        public event Action<string> OnSPUUpdateAvailableInSimPad; //update file name is passed
         public event Action<int> OnSPUUpdateProgressValueChanged;
 
         private VSCom mVSCom;
@@ -51,9 +51,9 @@ namespace ObbeNor
 
                         if (!valueAsString.Contains(Constants.FirmwareUpdateSkipVersion)) //SimPad sents a dummy number matching ffffffff if no update is available
                         {
-                            if (OnSPUUpdateAvaialbleInSimPad != null)
+                            if (OnSPUUpdateAvailableInSimPad != null)
                             {
-                                OnSPUUpdateAvaialbleInSimPad(valueAsString);
+                                OnSPUUpdateAvailableInSimPad(valueAsString);
                             }
                         }
                         break;

@@ -34,7 +34,7 @@ namespace ObbeNor
         private string statusMessage;
         private SimPadManikinType selectedType = SimPadManikinType.NOT_DEFINED;
         private SimPadManikinType currentType = SimPadManikinType.NOT_DEFINED;
-        private Dictionary<int, string> manSWVer = new Dictionary<int, string>();
+        private Dictionary<int, string> manikinSwVersions = new Dictionary<int, string>();
         VSCom vscom;
         private string defaultManikinTypeString = Localization.Translate("Unknown type. (Check if simulator is properly attached)");
         private DelegateCommand _startForceUpgradeSimulatorCommand;
@@ -383,7 +383,7 @@ namespace ObbeNor
         /// </summary>
         private void ParseUpdateInfos()
         {
-            manSWVer.Clear();
+            manikinSwVersions.Clear();
             ContainsSimJuniorUpdate = false;
             ContainsSimMomUpdate = false;
             ContainsSimNewBUpdate = false;
@@ -401,7 +401,7 @@ namespace ObbeNor
                         {
                             // Dictionary.Add throws ArgumentException on a duplicate type number.
                             // Only FormatException is caught below.
-                            manSWVer.Add(Convert.ToInt32(pairs[1]), pairs[3]);
+                            manikinSwVersions.Add(Convert.ToInt32(pairs[1]), pairs[3]);
                         }
                         catch (System.FormatException)
                         {
@@ -410,7 +410,7 @@ namespace ObbeNor
                     }
                 }
             }
-            foreach (KeyValuePair<int, string> pair in manSWVer)
+            foreach (KeyValuePair<int, string> pair in manikinSwVersions)
             {
                 switch ((SimPadManikinType)pair.Key)
                 {
@@ -418,18 +418,15 @@ namespace ObbeNor
                         ContainsSimJuniorUpdate = true;
                         // new Version needs at least "major.minor". A malformed version string
                         // throws out of this method.
-                        Version v1 = new Version(pair.Value);
-                        SimJuniorSwVersion = v1;
+                        SimJuniorSwVersion = new Version(pair.Value);
                         break;
                     case SimPadManikinType.SIM_MOM:
                         ContainsSimMomUpdate = true;
-                        Version v2 = new Version(pair.Value);
-                        SimMomSwVersion = v2;
+                        SimMomSwVersion = new Version(pair.Value);
                         break;
                     case SimPadManikinType.SIM_NEW_B_ADV:
                         ContainsSimNewBUpdate = true;
-                        Version v3 = new Version(pair.Value);
-                        SimNewBSwVersion = v3;
+                        SimNewBSwVersion = new Version(pair.Value);
                         break;
                     case SimPadManikinType.SIMMAN_ALS:
                         ContainsSimManALSUpdate = true;
@@ -445,7 +442,8 @@ namespace ObbeNor
 
         /// <summary>
         /// These flags are overwritten from the current type alone, replacing whatever
-        /// ParseUpdateInfos set. 255 offers Junior, Mom and NewB. Types 20 and 23 offer only Mom.
+        /// ParseUpdateInfos set. NOT_DEFINED offers Junior, Mom and NewB. RA_SIM and ADV_SKILLTRAINER
+        /// offer only Mom.
         /// </summary>
         private void DecideAvailableFirmwareSelections()
         {
@@ -455,14 +453,14 @@ namespace ObbeNor
             ContainsSimNewBUpdate = false;
             ContainsSimManALSUpdate = false;
 
-            if (currentManikinType == 255)
+            if (currentManikinType == (int)SimPadManikinType.NOT_DEFINED)
             {
                 ContainsSimJuniorUpdate = true;
                 ContainsSimMomUpdate = true;
                 ContainsSimNewBUpdate = true;
                 ContainsSimManALSUpdate = false;
             }
-            else if (currentManikinType == 23 || currentManikinType == 20)
+            else if (currentManikinType == (int)SimPadManikinType.ADV_SKILLTRAINER || currentManikinType == (int)SimPadManikinType.RA_SIM)
             {
                 ContainsSimMomUpdate = true;
             }
@@ -482,8 +480,7 @@ namespace ObbeNor
 
         private bool CanStartForceUpdate(object o)
         {
-            bool ok = selectedType != SimPadManikinType.NOT_DEFINED;
-            return ok;
+            return selectedType != SimPadManikinType.NOT_DEFINED;
         }
 
         /// <summary>

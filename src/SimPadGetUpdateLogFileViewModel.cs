@@ -102,8 +102,8 @@ namespace ObbeNor
                 {
                     Log.Info("Found wildcard in filename, iterating file list");
                     logFile1 = logFile;
-                    string host1 = Constants.SimPadUpgradeLogFolder(device.Platform);
-                    var files = uploader.ListFiles(host1, logFile).Select(file =>
+                    string logFolder = Constants.SimPadUpgradeLogFolder(device.Platform);
+                    var files = uploader.ListFiles(logFolder, logFile).Select(file =>
                         new Tuple<string, string>(file, Path.Combine(dstFolder, Path.GetFileName(file))));
                     uploader.Download(device.Platform, files.ToList());
                 }

@@ -192,8 +192,8 @@ namespace ObbeNor
         /// </summary>
         private void VerifyCustomFile(String filename)
         {
-            var isNormalFile = System.IO.Path.GetFileName(filename).StartsWith("simpad-system", StringComparison.InvariantCultureIgnoreCase);
-            var isPlus2File = System.IO.Path.GetFileName(filename).StartsWith("simpad2-system",  StringComparison.InvariantCultureIgnoreCase);
+            var isNormalFile = System.IO.Path.GetFileName(filename).StartsWith(Constants.DOWNLOADED_SPU_PREFIX_PLUS, StringComparison.InvariantCultureIgnoreCase);
+            var isPlus2File = System.IO.Path.GetFileName(filename).StartsWith(Constants.DOWNLOADED_SPU_PREFIX_PLUS2, StringComparison.InvariantCultureIgnoreCase);
             // Warns when a Plus2 device gets a "simpad-system" file, or a Plus device that is not
             // Plus2 gets a "simpad2-system" file; other name combinations pass silently.
             if (((this.SimPadDevice.IsPlus2Platform) && (isNormalFile)) || ((this.SimPadDevice.IsPlusPlatform && !this.SimPadDevice.IsPlus2Platform) && (isPlus2File)))

@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using System.Threading;
-using System.Windows.Forms;
 using ObbeNor.SimPad.Download;
 using Lleap.EventHub.Handler.Services.LleapEventHubHandler;
 

@@ -94,14 +94,14 @@ namespace ObbeNor
 
             // PT_SIMPAD shares the older VitalSim version path with PT_LINKBOX; every other
             // platform reads the newer path.
-            bool isLinkBox = platform == SimPadPlatformType.PT_LINKBOX || platform == SimPadPlatformType.PT_SIMPAD;
+            bool isClassic = platform == SimPadPlatformType.PT_LINKBOX || platform == SimPadPlatformType.PT_SIMPAD;
         
             try
             {
                 ssh = CreateSshClient(platform, host);
                 ssh.Connect();
 
-                var command = ssh.RunCommand(isLinkBox ? "cat /var/lib/vitalsim2/system/system_version" : "cat /opt/simpad/etc/system-version");
+                var command = ssh.RunCommand(isClassic ? "cat /var/lib/vitalsim2/system/system_version" : "cat /opt/simpad/etc/system-version");
                 // An empty Version is returned when the command fails or throws, so callers cannot
                 // tell a failure from version 0.0.
                 Version version = new Version();
@@ -226,7 +226,7 @@ namespace ObbeNor
 	        {
                 Log.Info("Uploading {0} to {1} on host {2}", srcfile, dstfile, host);
                 // Filename and size are captured here because the SFTP callback reports only the
-                // byte count; Uploading2 rebuilds the SCP-style event from this.
+                // byte count; SftpUploading rebuilds the SCP-style event from this.
                 sftpData = new ScpUploadEventArgs(Path.GetFileName(srcfile), new FileInfo(srcfile).Length, 0);
                 serverStatus = SimPadServerStatus.Error;
                 lastPercent = 0;
@@ -242,7 +242,7 @@ namespace ObbeNor
                 {
                     // 128 KiB transfer buffer.
                     sftp.BufferSize = 131072;
-                    sftp.UploadFile(fs, dstfile, Uploading2);
+                    sftp.UploadFile(fs, dstfile, SftpUploading);
                 }
                 // Fixed pause before disconnecting; the same pause follows the SCP upload and the
                 // downloads.
@@ -585,7 +585,7 @@ namespace ObbeNor
         }
 
         private ScpUploadEventArgs sftpData;
-        private void Uploading2(ulong uploaded)
+        private void SftpUploading(ulong uploaded)
         {
             if (sftpData != null)
                 Uploading(this, new ScpUploadEventArgs(sftpData.Filename, sftpData.Size, (long) uploaded));

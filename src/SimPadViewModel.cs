@@ -671,7 +671,7 @@ namespace ObbeNor
 
 			// Forcing a simulator update is offered only when both versions are equal and the
 			// manikin type is one of the three listed values.
-			IsForceSimulatorUpdateEnabled = InstallerVersion == DeviceVersion && (currentManikinType == 255 || currentManikinType == 23 || currentManikinType == 20);
+			IsForceSimulatorUpdateEnabled = InstallerVersion == DeviceVersion && (currentManikinType == (int)SimPadManikinType.NOT_DEFINED || currentManikinType == (int)SimPadManikinType.ADV_SKILLTRAINER || currentManikinType == (int)SimPadManikinType.RA_SIM);
 			IsAboutEnabled = device.IsVSComAvailable;
 			IsCustomizeEnabled = IsAboutEnabled;
 			IsButtonColumnShown = !device.IsClassicDevice;

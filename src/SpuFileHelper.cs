@@ -53,10 +53,10 @@ namespace ObbeNor
 				// "_9.4.0.116.". An empty part makes the Version constructor throw, and that is
 				// logged.
 				var rx = new Regex(@"[_-]([0-9]*\.[0-9]*\.[0-9]*\.[0-9]*)\.", RegexOptions.None, TimeSpan.FromSeconds(1));
-				var ret = rx.Match(filename);
-				if (ret.Success)
+				var match = rx.Match(filename);
+				if (match.Success)
 				{
-					return new Version(ret.Groups[1].Value);
+					return new Version(match.Groups[1].Value);
 				}
 			}
 			catch (Exception ex)

@@ -272,14 +272,14 @@ namespace ObbeNor.SimPad.Download
         {
             Log.Info($"GetAvailableDownloadVersion");
             string updateURL = GetUpdateURL();
-            string xml;
+            string json;
             using (WebClient wc = new WebClient())
             {
-                xml = wc.DownloadString(updateURL);
+                json = wc.DownloadString(updateURL);
             }
             DataContractJsonSerializer js = new DataContractJsonSerializer(typeof(SimPadUpdatesData));
             SimPadUpdatesData data;
-            using (MemoryStream mem = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
+            using (MemoryStream mem = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
                 data = js.ReadObject(mem) as SimPadUpdatesData;
             }
@@ -333,7 +333,7 @@ namespace ObbeNor.SimPad.Download
         }
         private static string GetTargetFile(string title, string url, string version)
         {
-            string folder = Path.Combine(Path.Combine(Path.GetTempPath(), "Zalrevel Medical", "Updater"));
+            string folder = Path.Combine(Path.GetTempPath(), "Zalrevel Medical", "Updater");
             Directory.CreateDirectory(folder);
 
             if (url == null)
@@ -358,7 +358,7 @@ namespace ObbeNor.SimPad.Download
             return target;
         }
 
-        private void Downloader_ProgressChanged(long arg1, long arg2)
+        private void Downloader_ProgressChanged(long received, long total)
         {
             try
             {
@@ -389,12 +389,12 @@ namespace ObbeNor.SimPad.Download
             catch {            }
         }
 
-        private void Downloader_DownloadError(string obj)
+        private void Downloader_DownloadError(string message)
         {
             StopDownload();
             IsDownloading = false;
             IsDownloadFailed = true;
-            Log.Error(obj);
+            Log.Error(message);
         }
 
         private void Downloader_DownloadComplete(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
@@ -404,7 +404,7 @@ namespace ObbeNor.SimPad.Download
                 DownloadInfo dwInfo = sender as DownloadInfo;
 
                 // Look for finished downloaders
-                bool oneActive = true;
+                bool allComplete = true;
                 lock (_downloaders)
                 {
                     foreach (ClassTuple<DownloadInfo, Downloader> kvp in _downloaders)
@@ -418,13 +418,13 @@ namespace ObbeNor.SimPad.Download
                     {
                         if (kvp.Item1.position < kvp.Item1.size)
                         {
-                            oneActive = false;
+                            allComplete = false;
                             break;
                         }
                     }
                 }
                 // We only continue when all downloads are ready
-                if (oneActive)
+                if (allComplete)
                 {
                     string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Zalrevel Medical", "SFNW", "Updates");
                     Directory.CreateDirectory(path);
@@ -556,9 +556,9 @@ namespace ObbeNor.SimPad.Download
                     return Constants.GetPlatformGroup(SimPadPlatformType.PT_LINKBOX);
                 }
 
-                var libBoxType = SpuFileHelper.ExtractSPUFileIndex(file);
+                var fileIndex = SpuFileHelper.ExtractSPUFileIndex(file);
                 // this was EP update without _imx.8 / _imx.6 appended
-                if (libBoxType?.IndexOf(".raucb", StringComparison.InvariantCultureIgnoreCase) > 0)
+                if (fileIndex?.IndexOf(".raucb", StringComparison.InvariantCultureIgnoreCase) > 0)
                 {
                     return Constants.GetPlatformGroup(SimPadPlatformType.PT_LINKBOX_PLUS2);
                 }

@@ -19,11 +19,11 @@ namespace ObbeNor.SimPad.Download
         {
             this.InitializeComponent();
             this.Owner = owner;
-            this.viewModel = new SimPadMissingImageViewmodel(VisibleChanged, usbCheckOnly, isPlusDevice, platform);
+            this.viewModel = new SimPadMissingImageViewmodel(CloseWithAnswer, usbCheckOnly, isPlusDevice, platform);
             this.DataContext = viewModel;
         }
 
-        private void VisibleChanged(bool answerYes) {
+        private void CloseWithAnswer(bool answerYes) {
             yesClicked = answerYes;
             this.Dispatcher.Invoke(() => {
                 this.DialogResult = answerYes;
