@@ -23,14 +23,14 @@ namespace ObbeNor
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            Window.GetWindow(this).KeyDown -= UserControl_PreviewKeyDown;
-            Window.GetWindow(this).KeyDown += UserControl_PreviewKeyDown;
+            Window.GetWindow(this).KeyDown -= Window_KeyDown;
+            Window.GetWindow(this).KeyDown += Window_KeyDown;
         }
 
         /// <summary>
         /// Toggles admin mode on a press of F12 that sets F12's toggle state.
         /// </summary>
-        private void UserControl_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void Window_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.F12 && (Keyboard.GetKeyStates(Key.F12) & KeyStates.Toggled) > 0)
             {

@@ -376,11 +376,11 @@ namespace ObbeNor
 
                                 // A null result means the drive could not be measured; it never
                                 // counts as low.
-                                int? systemDriveDriveAvailablePercentage = simMan.GetAvailableDiskSpaceSystemDrivePercentage().Result;
+                                int? systemDriveAvailablePercentage = simMan.GetAvailableDiskSpaceSystemDrivePercentage().Result;
                                 int? configDriveAvailablePercentage = simMan.GetAvailableDiskSpaceConfigDrivePercentage().Result;
                                 int? dataDriveAvailablePercentage = simMan.GetAvailableDiskSpaceDataDrivePercentage().Result;
                                 if (
-                                   (systemDriveDriveAvailablePercentage.HasValue && systemDriveDriveAvailablePercentage.Value < DiskSpaceConsideredLow)
+                                   (systemDriveAvailablePercentage.HasValue && systemDriveAvailablePercentage.Value < DiskSpaceConsideredLow)
                                 || (configDriveAvailablePercentage.HasValue && configDriveAvailablePercentage.Value < DiskSpaceConsideredLow)
                                 || (dataDriveAvailablePercentage.HasValue && dataDriveAvailablePercentage.Value < DiskSpaceConsideredLow)
                                )
@@ -601,28 +601,28 @@ namespace ObbeNor
         {
             try
             {
-                List<ButtonItemInfo> showButtons = new List<ButtonItemInfo>();
+                List<ButtonItemInfo> buttonsToMove = new List<ButtonItemInfo>();
                 foreach (var item in ButtonItems)
                 {
                     if (item.RequiresAdminMode && !IsAdminMode)
                     {
-                        showButtons.Add(item);
+                        buttonsToMove.Add(item);
                     }
                 }
-                foreach (var item in showButtons)
+                foreach (var item in buttonsToMove)
                 {
                     this.HiddenButtonItems.Add(item);
                     this.ButtonItems.Remove(item);
                 }
-                showButtons.Clear();
+                buttonsToMove.Clear();
                 foreach (var item in this.HiddenButtonItems)
                 {
                     if (!item.RequiresAdminMode || IsAdminMode)
                     {
-                        showButtons.Add(item);
+                        buttonsToMove.Add(item);
                     }
                 }
-                foreach (var item in showButtons)
+                foreach (var item in buttonsToMove)
                 {
                     this.HiddenButtonItems.Remove(item);
                     this.ButtonItems.Add(item);

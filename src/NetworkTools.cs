@@ -39,9 +39,9 @@ namespace ObbeNor
             }
             catch (SocketException e)
             {
-                // 10035 is the Winsock "would block" code, meaning the connect is under way; any
-                // other socket error means the port is closed.
-                if (e.ErrorCode != 10035)
+                // "Would block" means the connect is under way; any other socket error means the port
+                // is closed.
+                if (e.ErrorCode != (int)SocketError.WouldBlock)
                 {
                     sock.Close();
                     return false;
@@ -64,7 +64,7 @@ namespace ObbeNor
         /// </summary>
         public static bool HasLinkLocalAdapters()
         {
-            List<NetworkInterface> valueAdapters = new List<NetworkInterface>();
+            List<NetworkInterface> linkLocalAdapters = new List<NetworkInterface>();
 
            
             foreach (NetworkInterface netInterface in NetworkInterface.GetAllNetworkInterfaces())
@@ -76,7 +76,7 @@ namespace ObbeNor
                     {
                         if (IsIPv4LinkLocal(addressInfo.Address))
                         {
-                            valueAdapters.Add(netInterface);
+                            linkLocalAdapters.Add(netInterface);
                             // One matching address is enough; each adapter is added at most once.
                             break;
                         }
@@ -85,7 +85,7 @@ namespace ObbeNor
             }
 
 
-            return valueAdapters.Count() > 0;
+            return linkLocalAdapters.Count() > 0;
         }
     }
 }

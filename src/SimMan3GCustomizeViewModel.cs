@@ -353,11 +353,11 @@ namespace ObbeNor
                 return true;
             }
 
-            StringBuilder bob = new StringBuilder(Properties.Resources.SimulatorNameChangeNotification1Text);
-            bob.Append('\n').Append(Properties.Resources.SimulatorNameChangeNotification2Text);
-            bob.Append('\n').Append(Properties.Resources.SimulatorNameChangeNotification3Text);
+            StringBuilder notification = new StringBuilder(Properties.Resources.SimulatorNameChangeNotification1Text);
+            notification.Append('\n').Append(Properties.Resources.SimulatorNameChangeNotification2Text);
+            notification.Append('\n').Append(Properties.Resources.SimulatorNameChangeNotification3Text);
 
-            if (!ShowConfirmationModal(bob.ToString()))
+            if (!ShowConfirmationModal(notification.ToString()))
             {
                 // Declining the rename puts back the name shown when the step opened.
                 NewSimulatorName = this.CurrentSimulatorName;
@@ -419,10 +419,10 @@ namespace ObbeNor
         {
             if (await simcom.SetManikinName(this.NewSimulatorName))
             {
-                StringBuilder bobText = new StringBuilder(Properties.Resources.SimulatorNameChanged1Text);
-                bobText.Append('\n').Append(Properties.Resources.SimulatorNameChanged2Text);
+                StringBuilder nameChangedText = new StringBuilder(Properties.Resources.SimulatorNameChanged1Text);
+                nameChangedText.Append('\n').Append(Properties.Resources.SimulatorNameChanged2Text);
 
-                MessageBox.Show(bobText.ToString(), Properties.Resources.Information_Title, MessageBoxButton.OK);
+                MessageBox.Show(nameChangedText.ToString(), Properties.Resources.Information_Title, MessageBoxButton.OK);
 
                 await simcom.CommitAndRestart();
                 // After commit and restart the process ends here, so nothing after this call runs

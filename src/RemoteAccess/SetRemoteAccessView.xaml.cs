@@ -30,12 +30,12 @@ namespace ObbeNor.RemoteAccess
             processStartInfo.FileName = System.Reflection.Assembly.GetEntryAssembly().CodeBase;
             // The server name and the two flags are passed so the new instance can reopen this
             // screen for the same manikin.
-            processStartInfo.Arguments = "server=" + ((DataContext as SetRemoteAccessViewModel)).Name + " /restarted /remoteAccessView";
+            processStartInfo.Arguments = "server=" + (DataContext as SetRemoteAccessViewModel).Name + " /restarted /remoteAccessView";
             // The runas verb asks Windows for elevation; it needs UseShellExecute set to true.
             processStartInfo.Verb = "runas";
             try
             {
-                var prosess = Process.Start(processStartInfo);
+                Process.Start(processStartInfo);
                 // Shutdown runs only if Process.Start returned; a declined elevation prompt throws
                 // and leaves this instance running.
                 Application.Current.Shutdown();
@@ -56,7 +56,7 @@ namespace ObbeNor.RemoteAccess
                 Cursor = Cursors.Wait;
                 // The typed password is passed on so the remote session can sign in without a
                 // prompt.
-                SetRemoteAccessViewModel.OpenRemoteAccess((DataContext as SetRemoteAccessViewModel).Name?.ToString(), RemoteAccessPasswordBox.Password);
+                SetRemoteAccessViewModel.OpenRemoteAccess((DataContext as SetRemoteAccessViewModel).Name, RemoteAccessPasswordBox.Password);
             }
             catch (Exception ex)
             {

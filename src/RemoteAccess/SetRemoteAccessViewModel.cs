@@ -102,13 +102,13 @@ namespace ObbeNor.RemoteAccess
                 }
                 catch { }
 
-                var rupAccessOk = IsElevated && HasPhysicalAccess
+                var remoteAccessOk = IsElevated && HasPhysicalAccess
                             && IsSimulationNotRunning && FilterVerification
                             && !string.IsNullOrEmpty(RemoteAccessPassword)
                             && IsPasswordStrongEnough
                             && (!IsServiceUserActive.HasValue || IsServiceUserActive.Value);
 
-                return rupAccessOk || lleapOld;
+                return remoteAccessOk || lleapOld;
             }
         }
         public bool Test => false;
@@ -225,16 +225,16 @@ namespace ObbeNor.RemoteAccess
                         // version uses the legacy path.
                         if (Version.TryParse(await this._simman.GetSimSWInstallationVersion(), out manikinVersion) && manikinVersion >= this.q7Version)
                         {
-                            bool? userServiceExists = await this.serviceUserApiClient.GetServiceUserExistenceAsync();
+                            bool? serviceUserExists = await this.serviceUserApiClient.GetServiceUserExistenceAsync();
                             // Null means the API could not tell whether the user exists, so
                             // neither creating nor changing is attempted.
-                            if (!userServiceExists.HasValue)
+                            if (!serviceUserExists.HasValue)
                             {
                                 this.ErrorText = Properties.Resources.ServiceUserCannotBeDetermined;
                                 return;
                             }
 
-                            if (!userServiceExists.Value)
+                            if (!serviceUserExists.Value)
                             {
                                 // We need to create it.
                                 if (!await this.serviceUserApiClient.CreateServiceUserAsync(this.RemoteAccessPassword))
@@ -378,21 +378,21 @@ namespace ObbeNor.RemoteAccess
                 // sysnative reaches the 64-bit System32 from a 32-bit process; in a 64-bit process
                 // this path does not exist and the start throws into the catch.
                 var fileName = Environment.ExpandEnvironmentVariables("%windir%") + @"\sysnative\cmdkey.exe";
-                var prosess = new Process { StartInfo = { UseShellExecute = false, RedirectStandardOutput = true, FileName = fileName } };
+                var process = new Process { StartInfo = { UseShellExecute = false, RedirectStandardOutput = true, FileName = fileName } };
                 // cmdkey stores the credentials for the host under SimService so mstsc can sign in
                 // without prompting.
-                prosess.StartInfo.Arguments = "/add:" + QuoteArgumentValue(ipOrHost) + " /user:SimService /pass:" + QuoteArgumentValue(pass);
-                prosess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                prosess.StartInfo.CreateNoWindow = true;
-                prosess.Start();
+                process.StartInfo.Arguments = "/add:" + QuoteArgumentValue(ipOrHost) + " /user:SimService /pass:" + QuoteArgumentValue(pass);
+                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                process.StartInfo.CreateNoWindow = true;
+                process.Start();
                 // Each wait is capped at 5 seconds; the code continues whether or not the tool has
                 // exited.
-                prosess.WaitForExit(5000);
+                process.WaitForExit(5000);
 
                 fileName = Environment.ExpandEnvironmentVariables("%windir%") + @"\sysnative\mstsc.exe";
-                prosess = new Process { StartInfo = { UseShellExecute = false, RedirectStandardOutput = true, FileName = fileName, Arguments = "/v:" + QuoteArgumentValue(ipOrHost), WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true } };
-                prosess.Start();
-                prosess.WaitForExit(5000);
+                process = new Process { StartInfo = { UseShellExecute = false, RedirectStandardOutput = true, FileName = fileName, Arguments = "/v:" + QuoteArgumentValue(ipOrHost), WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true } };
+                process.Start();
+                process.WaitForExit(5000);
             }
             catch (Exception e)
             {
@@ -404,9 +404,9 @@ namespace ObbeNor.RemoteAccess
                 try
                 {
                     var fileName = Environment.ExpandEnvironmentVariables("%windir%") + @"\sysnative\cmdkey.exe";
-                    var prosess = new Process { StartInfo = { UseShellExecute = false, RedirectStandardOutput = true, FileName = fileName, Arguments = "/delete:" + QuoteArgumentValue(ipOrHost), WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true } };
-                    prosess.Start();
-                    prosess.WaitForExit(5000);
+                    var process = new Process { StartInfo = { UseShellExecute = false, RedirectStandardOutput = true, FileName = fileName, Arguments = "/delete:" + QuoteArgumentValue(ipOrHost), WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true } };
+                    process.Start();
+                    process.WaitForExit(5000);
                 }
                 catch
                 {
