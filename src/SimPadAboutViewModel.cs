@@ -26,18 +26,18 @@ namespace ObbeNor
 			get
 			{
 				// Either entry may be missing; the "as" casts yield null rather than throwing.
-				String bvn = Parameters["BUSerial"] as String; // Base unit serial number.
-				String msn = Parameters["SimulatorSerial"] as String; // Simulator serial number.
+				String baseUnitSerial = Parameters["BUSerial"] as String;
+				String simulatorSerial = Parameters["SimulatorSerial"] as String;
 
 				// Devices without a simulator serial show only the base unit serial, e.g. "123";
 				// otherwise "456 (123)".
-				if (String.IsNullOrEmpty(msn))
+				if (String.IsNullOrEmpty(simulatorSerial))
                 {
-					return bvn;
+					return baseUnitSerial;
                 }
 				else
 				{
-					return msn + " (" + bvn + ")";
+					return simulatorSerial + " (" + baseUnitSerial + ")";
 				}
 			}
 		}

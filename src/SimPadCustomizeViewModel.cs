@@ -201,7 +201,7 @@ namespace ObbeNor
 						break;
 
 					case 1:
-						vscom.ParameterManager.SetOnServer(VSParameterEnum.PatientAgeOverride, 80.ToString());
+						vscom.ParameterManager.SetOnServer(VSParameterEnum.PatientAgeOverride, "80");
 						break;
 				}
 			}

@@ -168,7 +168,7 @@ namespace ObbeNor
 			{
 				// Devices with the default parameter version report status through BUWiFiStatus.
 				// All others use BUWiFiState, which has its own enum.
-				if(device.ParameterVersion != default(SimPadVersionType))
+				if(device.ParameterVersion != SimPadVersionType.VERSION_LEGACY)
 				{
 					var intState = Convert.ToInt32(vscom.ParameterManager[VSParameterEnum.BUWiFiState]);
 					var state = (NetworkStateEnum)intState;

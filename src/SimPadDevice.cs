@@ -116,9 +116,9 @@ namespace ObbeNor
 			{
 				// pf "1" marks a classic SimPad and "3" a classic LinkBox; any other value leaves
 				// all three flags false.
-				this.isClassicDevice = !platform.Equals("3") && !platform.Equals("1") ? false : true;
-				this.isSimpadClassic = platform.Equals("1") ? true : false;
-				this.isLinkboxClassic = platform.Equals("3") ? true : false;
+				this.isClassicDevice = platform.Equals("3") || platform.Equals("1");
+				this.isSimpadClassic = platform.Equals("1");
+				this.isLinkboxClassic = platform.Equals("3");
 			}
 			else if (server.TxtDictionary.TryGetValue("ver", out version))
 			{
@@ -130,8 +130,8 @@ namespace ObbeNor
 				}
 				else
 				{
-					Version vdf;
-					if (Version.TryParse(version, out vdf) && vdf.Major < 8)
+					Version parsedVersion;
+					if (Version.TryParse(version, out parsedVersion) && parsedVersion.Major < 8)
 					{
 						this.isClassicDevice = true;
 						this.isSimpadClassic = true;
@@ -141,23 +141,23 @@ namespace ObbeNor
 
 			this.ManikinType = SimPadManikinType.NOT_DEFINED;
 
-			string name_ = server.HostName.ToLower();
+			string hostName = server.HostName.ToLower();
 			string simpadName = "simpad";
 			string linkBoxName = "linkbox";
 			string cpuModuleName = "cpu-module";
-			string i_mx8 = "imx8";
+			string imx8Name = "imx8";
 
 			// Handle SimPad HW
-			if (name_.StartsWith(simpadName) && name_.Length >= simpadName.Length + 3)
+			if (hostName.StartsWith(simpadName) && hostName.Length >= simpadName.Length + 3)
 			{
 				// SimPad Plus or Plus-2
-				if (name_[simpadName.Length] == '2')
+				if (hostName[simpadName.Length] == '2')
 				{
 					// Plus-2:
 					this.Platform = SimPadPlatformType.PT_SIMPAD_PLUS2;
 					this.IsPlusPlatform = true;
 				}
-				else if(Char.IsLetter(name_[simpadName.Length + 1]) && Char.IsLetter(name_[simpadName.Length + 2]))
+				else if(Char.IsLetter(hostName[simpadName.Length + 1]) && Char.IsLetter(hostName[simpadName.Length + 2]))
 				{
 					this.Platform = SimPadPlatformType.PT_SIMPAD_PLUS;
 					this.IsPlusPlatform = true;
@@ -168,16 +168,16 @@ namespace ObbeNor
 				}
 			}
 			// Handle Linbox HW
-			else if (name_.StartsWith(linkBoxName) && name_.Length >= linkBoxName.Length + 3)
+			else if (hostName.StartsWith(linkBoxName) && hostName.Length >= linkBoxName.Length + 3)
 			{
 				// LinkBox Plus or Plus-2
-				if (name_[linkBoxName.Length] == '2')
+				if (hostName[linkBoxName.Length] == '2')
 				{
 					// Plus-2:
 					this.Platform = SimPadPlatformType.PT_LINKBOX_PLUS2;
 					this.IsPlusPlatform = true;
 				}
-				else if (Char.IsLetter(name_[linkBoxName.Length + 1]) && Char.IsLetter(name_[linkBoxName.Length + 2]))
+				else if (Char.IsLetter(hostName[linkBoxName.Length + 1]) && Char.IsLetter(hostName[linkBoxName.Length + 2]))
 				{
 					this.Platform = SimPadPlatformType.PT_LINKBOX_PLUS;
 					this.IsPlusPlatform = true;
@@ -188,11 +188,11 @@ namespace ObbeNor
 				}
 			}
 			// Handle CAN CPU-Module
-			else if (name_.StartsWith(cpuModuleName) && name_.Length >= cpuModuleName.Length + 1)
+			else if (hostName.StartsWith(cpuModuleName) && hostName.Length >= cpuModuleName.Length + 1)
 			{
 				this.IsPlusPlatform = true;
 				// CPU Module or Plus-2
-				if (name_[cpuModuleName.Length] == '2')
+				if (hostName[cpuModuleName.Length] == '2')
 				{
 					this.Platform = SimPadPlatformType.PT_CAN_CPU_MODULE2;
 				}
@@ -202,9 +202,9 @@ namespace ObbeNor
 				}
 			}
 			// Check for i.MX8 base CPU module because of missing firmware data in hostname and TXT record.
-			else if (name_.Contains(i_mx8))
+			else if (hostName.Contains(imx8Name))
 			{
-				Log.Info("Found " + i_mx8 + ", setting as CPU module as base");
+				Log.Info("Found " + imx8Name + ", setting as CPU module as base");
 				this.IsPlusPlatform = true;
 				this.Platform = hasSSH ? SimPadPlatformType.PT_IMX8_MODULE_WITH_SSH : SimPadPlatformType.PT_IMX8_MODULE;
 				Log.Info(string.Format("Platform set to {0}", Platform));

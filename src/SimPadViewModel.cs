@@ -345,7 +345,7 @@ namespace ObbeNor
 			// The services is in a list of different service types, so we can have the device both as ssh, workstation and/or simlink
 			// We therefore need to filter out the relevant ones: simpad, linkbox and cpu-module, and sort those preferring the simlink
 			var serviceDict = detectionService.ServiceList;
-			var sortedServiceDict = new Dictionary<string, MDNSServiceItem>();
+			var preferredServiceByHost = new Dictionary<string, MDNSServiceItem>();
 
 			var sshCollection = new HashSet<string>();
 
@@ -360,8 +360,8 @@ namespace ObbeNor
 				bool isLinkBox = name.StartsWith("linkbox") || name.StartsWith("cpu-module");
 				// Any host name that contains "imx8" is kept. The second loop classifies it as a
 				// LinkBox unless it also starts with "simpad" or "cpu-module".
-				bool isCPUModule = name.Contains("imx8");
-				if (!isSimpad && !isLinkBox && !isCPUModule)
+				bool isImx8Module = name.Contains("imx8");
+				if (!isSimpad && !isLinkBox && !isImx8Module)
 				{
 					Log.Info("Skipping {0} because it does not contain simpad or linkbox in its name", name);
 					continue;
@@ -380,34 +380,34 @@ namespace ObbeNor
 					sshCollection.Add(name);
 				}
 
-				MDNSServiceItem storedName;
-				if (!sortedServiceDict.TryGetValue(name, out storedName))
+				MDNSServiceItem storedService;
+				if (!preferredServiceByHost.TryGetValue(name, out storedService))
 				{
 					// No simpad or linkbox hosts storeed
-					sortedServiceDict.Add(name, service.Value);
+					preferredServiceByHost.Add(name, service.Value);
 				}
 				else
 				{
 					// The name is already stored, consider replacing the entry if this service is better
-					if (storedName != null)
+					if (storedService != null)
 					{
 						// Has simlink => Override with this one
 						if (service.Value.FullName.Contains(SERVICE_SIMLINK) ||
 						// No simlink stored - check for simmonitor
-						   (service.Value.FullName.Contains(SERVICE_SIMMONITOR) && !storedName.FullName.Contains(SERVICE_SIMLINK)) ||
+						   (service.Value.FullName.Contains(SERVICE_SIMMONITOR) && !storedService.FullName.Contains(SERVICE_SIMLINK)) ||
 						// Workstation stored - check for ssh
-						   (service.Value.FullName.Contains(SERVICE_SSH) && storedName.FullName.Contains(SERVICE_WORKSTATION)))
+						   (service.Value.FullName.Contains(SERVICE_SSH) && storedService.FullName.Contains(SERVICE_WORKSTATION)))
 						{
 							// Preference order is simlink, then simmonitor, then ssh over
 							// workstation. A later simlink entry always wins, even over an earlier
 							// simlink entry.
-							sortedServiceDict[name] = service.Value;
+							preferredServiceByHost[name] = service.Value;
 						}
 					}
 				}
 			}
 
-			foreach (var service in sortedServiceDict)
+			foreach (var service in preferredServiceByHost)
 			{
 				var name = service.Value.HostName.ToLower();
 				bool isSimpad = name.StartsWith("simpad");
@@ -451,8 +451,7 @@ namespace ObbeNor
 			if (version.Contains("-"))
 			{
 				string lvl = version.Substring(version.IndexOf("-") + 1);
-				int tmp = 0;
-				if (int.TryParse(lvl, out tmp) && version.Substring(0, version.IndexOf("-")).Split('.').Length < 4)
+				if (int.TryParse(lvl, out _) && version.Substring(0, version.IndexOf("-")).Split('.').Length < 4)
 				{
 					version = version.Replace("-", ".");
 				}
@@ -586,7 +585,7 @@ namespace ObbeNor
 							return;
 						}
 
-						var filter_version = new List<VSParameterEnum>
+						var pendingParameters = new List<VSParameterEnum>
 						{
 							VSParameterEnum.BUSystemVersion
 						};
@@ -596,8 +595,8 @@ namespace ObbeNor
 							// Each received parameter is removed from the pending list. The handle
 							// is signalled once nothing is pending. The same list is reused for
 							// the second batch below.
-							filter_version.Remove(par);
-							if (!filter_version.Any())
+							pendingParameters.Remove(par);
+							if (!pendingParameters.Any())
 							{
 								waitHandle.Set();
 							}
@@ -606,9 +605,9 @@ namespace ObbeNor
 						waitHandle.Reset();
 						vscom.ParameterManager.Register(VSParameterEnum.BUSystemVersion);
 						// The return value is ignored. Whatever is still pending after 10 seconds
-						// is detected through filter_version.
+						// is detected through pendingParameters.
 						waitHandle.WaitOne(10000);
-						if (filter_version.Any())
+						if (pendingParameters.Any())
 						{
 							SetMessage(MessageEnum.Message, Localization.Translate("Unable to get all parameters from {0}", deviceTypeName));
 							return;
@@ -623,29 +622,29 @@ namespace ObbeNor
 						{
 							// SimPad version 7.4.0 and up are the first to support age and gender
 							device.ParameterVersion = SimPadVersionType.VERSION_AGE_GENDER;
-							filter_version.AddRange(SimPadAboutViewModel.AboutVSParametersAgeGender.ToList());
+							pendingParameters.AddRange(SimPadAboutViewModel.AboutVSParametersAgeGender.ToList());
 							vscom.ParameterManager.Register(SimPadAboutViewModel.AboutVSParametersAgeGender);
 						}
 						else if (DeviceVersion.Major >= 6)
 						{
 							// SimPads version 6.0.0 and up are the first to support Wi-Fi
 							device.ParameterVersion = SimPadVersionType.VERSION_NEW_WIFI;
-							filter_version.AddRange(SimPadAboutViewModel.AboutVSParametersWifi.ToList());
+							pendingParameters.AddRange(SimPadAboutViewModel.AboutVSParametersWifi.ToList());
 							vscom.ParameterManager.Register(SimPadAboutViewModel.AboutVSParametersWifi);
 						}
 						else
 						{
 							device.ParameterVersion = SimPadVersionType.VERSION_LEGACY;
-							filter_version.AddRange(SimPadAboutViewModel.AboutVSParametersLegacy.ToList());
+							pendingParameters.AddRange(SimPadAboutViewModel.AboutVSParametersLegacy.ToList());
 							vscom.ParameterManager.Register(SimPadAboutViewModel.AboutVSParametersLegacy);
 						}
 						waitHandle.WaitOne(10000);
-						if (filter_version.Any()) // It's okay if we got all information except the optional params
+						if (pendingParameters.Any()) // It's okay if we got all information except the optional params
 						{
 							// If a required parameter is missing, the method returns before any
 							// later code runs, so the button flags stay unset. Optional parameters
 							// that did not arrive are unregistered.
-							foreach (var par in filter_version)
+							foreach (var par in pendingParameters)
 							{
 								if (!SimPadAboutViewModel.OptionalVSParams.Contains(par))
 								{

@@ -95,12 +95,12 @@ namespace ObbeNor
                             if (frequencyObject != null)
                             {
                                 // Convert frequency to channel
-                                int f = (Convert.ToInt32(frequencyObject) - 2412) / 5 + 1;
-                                if (f < 1)
-                                    f = 1;
-                                else if (f > 13)
-                                    f = 14;
-                                CurrentNetworkChannel = f;
+                                int channel = (Convert.ToInt32(frequencyObject) - 2412) / 5 + 1;
+                                if (channel < 1)
+                                    channel = 1;
+                                else if (channel > 13)
+                                    channel = 14;
+                                CurrentNetworkChannel = channel;
                             }
                         }
                         break;
@@ -237,7 +237,7 @@ namespace ObbeNor
                                     network.securityEnabled);
                                 if (bssList.Length > 0)
                                 {
-                                    bool onlyFived = true;
+                                    bool onlyFiveGHz = true;
                                     foreach (var bss in bssList)
                                     {
                                         // chCenterFrequency is in kHz, so 3000000 is 3 GHz. A
@@ -246,12 +246,12 @@ namespace ObbeNor
                                         // A network with any 2.4 GHz BSS stays in the list.
                                         if (bss.chCenterFrequency <= 3000000)
                                         {
-                                            onlyFived = false;
+                                            onlyFiveGHz = false;
                                             break;
                                         }
                                     }
 
-                                    if (onlyFived)
+                                    if (onlyFiveGHz)
                                         continue;
                                 }
                             }
@@ -265,22 +265,22 @@ namespace ObbeNor
                             }
 
                             var signalStrength = Localization.Translate("Signal strength: {0} %", network.wlanSignalQuality);
-                            string toolTip1 = signalStrength;
-                            string toolTip2 =
+                            string description = signalStrength;
+                            string toolTip =
                                 Localization.Translate("Name: {0}", conName) + Environment.NewLine +
                                 signalStrength + Environment.NewLine +
                                 Localization.Translate("Security type: {0}", GetAuthName(network.dot11DefaultAuthAlgorithm)) + Environment.NewLine +
                                 Localization.Translate("Radio type: {0}", GetPhyType(network.Dot11PhyTypes));
-                            Log.Info("Wifi network {0} : {1} {2}", conName, toolTip1, toolTip2);
+                            Log.Info("Wifi network {0} : {1} {2}", conName, description, toolTip);
                             var adhoc = network.dot11BssType == Wlan.Dot11BssType.Independent;
                             if (adhoc)
                             {
-                                toolTip1 = Localization.Translate("Adhoc network");
+                                description = Localization.Translate("Adhoc network");
                             }
 
                             SimPadWifiNetworkItem item = new SimPadWifiNetworkItem(this, ssid, adhoc, conName,
-                                toolTip1,
-                                toolTip2, network.wlanSignalQuality);
+                                description,
+                                toolTip, network.wlanSignalQuality);
                             // Networks are matched by SSID only. An SSID seen on several
                             // interfaces or BSS types is added once, and an existing item keeps
                             // its earlier tooltip and signal values.
@@ -867,8 +867,6 @@ namespace ObbeNor
 
         void Connect()
         {
-            var device = vscom;
-
             if (IsAdhoc)
             {
                 // An ad hoc setup is refused when an infrastructure network with the same name is
@@ -906,17 +904,17 @@ namespace ObbeNor
             // All parameters are written before the connect event is emitted, because the device
             // acts on the event using the values already set. The channel is sent only for a
             // custom SimLink network.
-            device.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToSsid, networkText);
-            device.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToUsername, usernameText);
-            device.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToPassword, passwordText);
+            vscom.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToSsid, networkText);
+            vscom.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToUsername, usernameText);
+            vscom.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToPassword, passwordText);
 
             if(CurrentNetworkType == WifiNetworkType.CustomSimLink)
-                device.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToChannel, CurrentNetworkChannel);
+                vscom.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToChannel, CurrentNetworkChannel);
 
             // For newer firmware, this indicates whether we are trying to connect to a cell phone network or a wireless network
-            device.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToAdhoc, isAdhoc);
+            vscom.ParameterManager.SetOnServer(VSParameterEnum.BUConnectToAdhoc, isAdhoc);
 
-            device.ParameterManager.EmitEventToServer(VSParameterEnum.BUEventConnectToWiFi);
+            vscom.ParameterManager.EmitEventToServer(VSParameterEnum.BUEventConnectToWiFi);
         }
 
         public ICommand ConnectCommand

@@ -22,7 +22,7 @@ namespace ObbeNor
 		private NetworkClient vsNetworkClient;
 		private ParameterControllerList parameterControllerList;
 
-		const int BrigdeListenPort = 7558;
+		const int BridgeListenPort = 7558;
 
 		public VSParameterManager ParameterManager
 		{
@@ -48,9 +48,9 @@ namespace ObbeNor
 			vsNetworkClient.BridgeVS2ParameterChanged += vsNetworkClient_BridgeVS2ParameterChanged;
 			vsNetworkClient.BridgeReady += vsNetworkClient_BridgeReady;
 			vsNetworkClient.CommErrorException += vsNetworkClient_CommErrorException;
-			vsNetworkClient.Initialize(Dns.GetHostEntry("localhost").HostName, BrigdeListenPort, NetworkClientTypes.NetworkClientTypeCAL,
+			vsNetworkClient.Initialize(Dns.GetHostEntry("localhost").HostName, BridgeListenPort, NetworkClientTypes.NetworkClientTypeCAL,
 				parameterControllerList, (e, s) => Log.Info("VSComLibPort: " + e.ToString() + " " + s));
-			if (vsNetworkClient.ConnectToServer(ip, BrigdeListenPort))
+			if (vsNetworkClient.ConnectToServer(ip, BridgeListenPort))
 			{
 				Log.Info("VSCom.StartConnect() Success", ip);
 			}

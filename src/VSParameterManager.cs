@@ -189,13 +189,14 @@ class VSParameterManager
 	public void Register(params VSParameterEnum[] parameters)
 	{
 		string variableWatches = "";
-		foreach(var paremeter in parameters)
+		foreach(var parameter in parameters)
 		{
-			// Only members below 1000 go into the watch list; for example members 5 and 12 give
-			// "5's name,12's name" joined by a comma, while 1000 and above are skipped.
-			if((int)paremeter < 1000)
+			// Only members below __StartOfDependentParameters (1000) go into the watch list; for
+			// example members 5 and 12 give "5's name,12's name" joined by a comma, while 1000 and
+			// above are skipped.
+			if(parameter < VSParameterEnum.__StartOfDependentParameters)
 			{
-				variableWatches += (variableWatches == "" ? "" : ",") + paremeter.ToString();
+				variableWatches += (variableWatches == "" ? "" : ",") + parameter.ToString();
 			} 
 		}
 		SetupVariableWatch(variableWatches);	
